@@ -1,0 +1,71 @@
+using ObdeVex.API.Application.Abstractions.Services;
+using ObdeVex.API.Application.Providers;
+using ObdeVex.API.Application.Services;
+using ObdeVex.Common.Tools.Providers;
+using Microsoft.Extensions.DependencyInjection;
+using System.Reflection;
+using System.Security.Cryptography.X509Certificates;
+using System.Security.Principal;
+
+namespace ObdeVex.API.Extensions
+{
+    internal static class CertificateProviderConfiguration
+    {
+        internal static void ConfigureCertificateProvider(this IServiceCollection services)
+        {
+            // The certificate is loaded once at registration time and shared for the whole
+            // process.
+            services.AddSingleton<ICertificateProvider>(new CertificateProvider(GetCertificate("ObdeVex.API.obdeVex.pfx", "<server-certificate-password>")));
+            services.AddSingleton<ICertificateValidationService, CertificateValidationService>();
+        }
+
+        internal static X509Certificate2 GetCertificate(string certificatePath, string certificatePassword)
+        {
+            Assembly assembly = Assembly.GetExecutingAssembly();
+
+            // When the resource name is not found, the stream is null, an empty byte array is
+            // passed on, and the X509Certificate2 constructor throws.
+            using (Stream stream = assembly.GetManifestResourceStream(certificatePath))
+            {
+                using (MemoryStream memoryStream = new MemoryStream())
+                {
+                    stream?.CopyTo(memoryStream);
+
+                    var serverCertBytes = memoryStream.ToArray();
+                    return new X509Certificate2(serverCertBytes, certificatePassword);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Not being an administrator silently skips installation; the server certificate is still
+        /// loaded.
+        /// </summary>
+        internal static void EnsureRootCaCertificateExistsInTrustedRoot()
+        {
+            var currentIdentity = WindowsIdentity.GetCurrent();
+            var principal = new WindowsPrincipal(currentIdentity);
+
+            if (principal.IsInRole(WindowsBuiltInRole.Administrator))
+            {
+                // The names are manifest resource names built as namespace plus file name, not
+                // file system paths.
+                var rootCertificate = GetCertificate("ObdeVex.API.obdeVexCA.pfx", "<root-ca-certificate-password>");
+                using (var store = new X509Store(StoreName.Root, StoreLocation.LocalMachine))
+                {
+                    store.Open(OpenFlags.ReadWrite);
+                    // Thumbprints are compared case-insensitively, so a certificate already
+                    // installed is never added twice.
+                    var isRootCertAlreadyInstalled = store.Certificates.Any(cert => cert.Thumbprint.Equals(rootCertificate.Thumbprint, StringComparison.OrdinalIgnoreCase));
+
+                    if (!isRootCertAlreadyInstalled)
+                    {
+                        store.Add(rootCertificate);
+                    }
+
+                    store.Close();
+                }
+            }
+        }
+    }
+}
