@@ -1,0 +1,9 @@
+namespace ObdeVex.Domain
+{
+    public enum Ear
+    {
+        Left,
+        Right,
+        AsControl
+    }
+}
