@@ -27,7 +27,7 @@ namespace Ciphers {
 			lock (Licensing2.LicenseKeyProvider.SyncLock)
 			{
 				// True only when Execute returns a non-null result for this blob.
-				if (new Licensing2.LicenseKeyProvider().Execute(null, Type.GetTypeFromHandle(HandleResolver.GetTypeHandle(33554490)), null, true, false, false, false, "", "", (byte[])e, false, true, false) == null)
+				if (new Licensing2.LicenseKeyProvider().ValidateLicense(null, Type.GetTypeFromHandle(HandleResolver.GetTypeHandle(33554490)), null, true, false, false, false, "", "", (byte[])e, false, true, false) == null)
 				{
 					return false;
 				}
@@ -42,7 +42,7 @@ namespace Ciphers {
 			emptyBuffer = new byte[0];
 			lock (Licensing2.LicenseKeyProvider.SyncLock)
 			{
-				new Licensing2.LicenseKeyProvider().Execute(null, Type.GetTypeFromHandle(HandleResolver.GetTypeHandle(33554490)), null, true, false, false, false, "", "", (byte[])e, false, false, true);
+				new Licensing2.LicenseKeyProvider().ValidateLicense(null, Type.GetTypeFromHandle(HandleResolver.GetTypeHandle(33554490)), null, true, false, false, false, "", "", (byte[])e, false, false, true);
 			}
 			// Returns whatever Execute left in the shared buffer, or the empty array.
 			return (byte[])emptyBuffer;

@@ -11,7 +11,7 @@ using NoOps;
 
 namespace Licensing
 {
-  internal class LicenseStore
+  internal partial class LicenseStore
   {
     private static Nf5o4qHwleplGe0qwJ.LicensedComponent licensedComponent;
     internal static bool LicenseChecked;
@@ -220,7 +220,7 @@ namespace Licensing
         // component is returned without checking again.
         if (!LicenseChecked && !LicenseValid)
         {
-          new LicenseKeyProvider().AQ0Wt7je4d(LicenseManager.CurrentContext, Type.GetTypeFromHandle(HandleResolver.GetTypeHandle(33554483)), null, true, false, false, false, "", "", null, false, false, false);
+          new LicenseKeyProvider().ValidateLicense(LicenseManager.CurrentContext, Type.GetTypeFromHandle(HandleResolver.GetTypeHandle(33554483)), null, true, false, false, false, "", "", null, false, false, false);
           ScanTypeAttributes();
         }
         result = licensedComponent;
@@ -296,7 +296,7 @@ namespace Licensing
       }
       lock (LicenseKeyProvider.SyncLock)
       {
-        new LicenseKeyProvider().AQ0Wt7je4d(LicenseManager.CurrentContext, Type.GetTypeFromHandle(HandleResolver.GetTypeHandle(33554490)), null, true, true, false, false, "", (string) path, null, false, false, false);
+        new LicenseKeyProvider().ValidateLicense(LicenseManager.CurrentContext, Type.GetTypeFromHandle(HandleResolver.GetTypeHandle(33554490)), null, true, true, false, false, "", (string) path, null, false, false, false);
         ScanTypeAttributes();
       }
     }
@@ -306,7 +306,7 @@ namespace Licensing
     {
       lock (LicenseKeyProvider.SyncLock)
       {
-        new LicenseKeyProvider().AQ0Wt7je4d(LicenseManager.CurrentContext, Type.GetTypeFromHandle(HandleResolver.GetTypeHandle(33554490)), null, true, true, false, false, "", "", (byte[]) licenseData, false, false, false);
+        new LicenseKeyProvider().ValidateLicense(LicenseManager.CurrentContext, Type.GetTypeFromHandle(HandleResolver.GetTypeHandle(33554490)), null, true, true, false, false, "", "", (byte[]) licenseData, false, false, false);
         ScanTypeAttributes();
       }
     }

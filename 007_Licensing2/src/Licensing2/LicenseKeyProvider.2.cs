@@ -207,18 +207,18 @@ namespace Licensing2
                         x.Close(); y.Close();
                         r.Close();
 
-                        LicenseKeyProvider.LicenseState.CachedKeyPair = new LicenseKeyProvider.RsaKeyParameters(1024);
+                        LicenseKeyProvider.LicenseState.CachedKeyPair = new LicenseKeyProvider.ManagedRsa(1024);
                         var aa = 0;
-                        ((LicenseKeyProvider.RsaKeyParameters)LicenseState.CachedKeyPair).Modulus = new LicenseKeyProvider.BigNumber(ReadNextChunk(ref aa, z));
-                        ((LicenseKeyProvider.RsaKeyParameters)LicenseState.CachedKeyPair).Exponent = new LicenseKeyProvider.BigNumber(ReadNextChunk(ref aa, z));
+                        ((LicenseKeyProvider.ManagedRsa)LicenseState.CachedKeyPair).modulus = new LicenseKeyProvider.BigNumber(ReadNextChunk(ref aa, z));
+                        ((LicenseKeyProvider.ManagedRsa)LicenseState.CachedKeyPair).exponent = new LicenseKeyProvider.BigNumber(ReadNextChunk(ref aa, z));
                         if (aa < z.Length - 1)
                         {
-                            ((LicenseKeyProvider.RsaKeyParameters)LicenseState.CachedKeyPair).D = new LicenseKeyProvider.BigNumber(ReadNextChunk(ref aa, z));
-                            ((LicenseKeyProvider.RsaKeyParameters)LicenseState.CachedKeyPair).P = new LicenseKeyProvider.BigNumber(ReadNextChunk(ref aa, z));
-                            ((LicenseKeyProvider.RsaKeyParameters)LicenseState.CachedKeyPair).Q = new LicenseKeyProvider.BigNumber(ReadNextChunk(ref aa, z));
-                            ((LicenseKeyProvider.RsaKeyParameters)LicenseState.CachedKeyPair).DP = new LicenseKeyProvider.BigNumber(ReadNextChunk(ref aa, z));
-                            ((LicenseKeyProvider.RsaKeyParameters)LicenseState.CachedKeyPair).DQ = new LicenseKeyProvider.BigNumber(ReadNextChunk(ref aa, z));
-                            ((LicenseKeyProvider.RsaKeyParameters)LicenseState.CachedKeyPair).InverseQ = new LicenseKeyProvider.BigNumber(ReadNextChunk(ref aa, z));
+                            ((LicenseKeyProvider.ManagedRsa)LicenseState.CachedKeyPair).privateExponent = new LicenseKeyProvider.BigNumber(ReadNextChunk(ref aa, z));
+                            ((LicenseKeyProvider.ManagedRsa)LicenseState.CachedKeyPair).prime1 = new LicenseKeyProvider.BigNumber(ReadNextChunk(ref aa, z));
+                            ((LicenseKeyProvider.ManagedRsa)LicenseState.CachedKeyPair).prime2 = new LicenseKeyProvider.BigNumber(ReadNextChunk(ref aa, z));
+                            ((LicenseKeyProvider.ManagedRsa)LicenseState.CachedKeyPair).exponent1 = new LicenseKeyProvider.BigNumber(ReadNextChunk(ref aa, z));
+                            ((LicenseKeyProvider.ManagedRsa)LicenseState.CachedKeyPair).exponent2 = new LicenseKeyProvider.BigNumber(ReadNextChunk(ref aa, z));
+                            ((LicenseKeyProvider.ManagedRsa)LicenseState.CachedKeyPair).coefficient = new LicenseKeyProvider.BigNumber(ReadNextChunk(ref aa, z));
                         }
                     }
                 }

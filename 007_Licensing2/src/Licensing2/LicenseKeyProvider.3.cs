@@ -139,7 +139,7 @@ namespace Licensing2
                         {
                             // Repeats every 30000 ms (30 s), with retryCount as the first delay.
                             ExpiryTimerHandler.ExpiryTimer =
-                                   new Timer(new TimerCallback(new ExpiryTimerHandler().OnTimerTick), (object)null, retryCount, 30000);
+                                   new Timer(new TimerCallback(new ExpiryTimerHandler().OnExpired), (object)null, retryCount, 30000);
                         }
 
                         try
@@ -942,13 +942,13 @@ namespace Licensing2
         {
             internal static object activeMonitor;
 
-            internal object checkTimer;
+            internal Timer checkTimer;
 
-            internal object usage;
+            internal TimeoutSettings usage;
 
             private bool counted;
 
-            private object licenseInfo;
+            private LicenseState licenseInfo;
 
             private object assembly;
 

@@ -4,10 +4,8 @@ using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
 using System.CodeDom.Compiler;
-using Bralera.Common.Licensing;
 using System.Threading;
 using System.Diagnostics;
-using System.Windows.Interop;
 using System.Windows;
 using System.Security.Cryptography;
 using System.Management;
@@ -426,12 +424,12 @@ namespace Licensing2
                 if (!this.counted)
                 {
                     LicenseKeyProvider.TimeoutSettings settings = this.usage;
-                    settings.usedCount += 1;
+                    settings.readTimeout += 1;
                     this.counted = true;
                 }
                 try
                 {
-                    if (this.licenseInfo.AllowDesigner && this.usage.connectTimeout <= this.usage.usedCount || !this.licenseInfo.AllowDesigner && this.usage.usedCount > 0)
+                    if (this.licenseInfo.AllowDesigner && this.usage.connectTimeout <= this.usage.readTimeout || !this.licenseInfo.AllowDesigner && this.usage.readTimeout > 0)
                     {
                         if (this.licenseInfo != null && this.licenseInfo.AllowExport)
                         {
@@ -465,7 +463,7 @@ namespace Licensing2
                                 {
                                 }
                             }
-                            string message = this.licenseInfo.VendorName;
+                            string message = (string)this.licenseInfo.VendorName;
                             LicenseKeyProvider.ShowMessage(message);
                         }
                         Licensing.LicenseStore.Shutdown();

@@ -239,7 +239,7 @@ namespace Licensing2
 			// types, get an empty licence instead of starting a second validation.
 			if (LicenseKeyProvider.isLicenseInProgress)
 			{
-				return new LicenseKeyProvider.ProviderLicense(this, "");
+				return new LicenseKeyProvider.ProtectedLicense(this, "");
 			}
 			LicenseKeyProvider.isLicenseInProgress = true;
 			bool flag = true;
@@ -265,13 +265,20 @@ namespace Licensing2
 						instance,
 						allowExceptions
 					});
-					return new LicenseKeyProvider.ProviderLicense(this, "");
+					return new LicenseKeyProvider.ProtectedLicense(this, "");
 				}
 			}
-			// The in-progress flag is cleared only on this synchronous path. If ValidateLicense
-			// throws, it stays set and later calls get the empty licence.
-			License result = this.ValidateLicense(context, type, instance, allowExceptions, false, false, false, "", "", null, false, false, false);
-			LicenseKeyProvider.isLicenseInProgress = false;
+			// The in-progress flag is cleared on this synchronous path even when ValidateLicense
+			// throws, so a refused check never leaves later calls the empty licence.
+			License result;
+			try
+			{
+				result = this.ValidateLicense(context, type, instance, allowExceptions, false, false, false, "", "", null, false, false, false);
+			}
+			finally
+			{
+				LicenseKeyProvider.isLicenseInProgress = false;
+			}
 			// Attributes are scanned only after validation has finished, which is the same order
 			// the background completion handler uses.
 			Licensing.LicenseStore.ScanTypeAttributes();

@@ -8,6 +8,12 @@ namespace App.Toolbar
     internal partial class TopBarViewModel : BindableBase
     {
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		public TopBarViewModel()
+		{
+			InitializeCommands();
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		void InitializeCommands()
 		{
 			// The command has no CanExecute predicate, so F1 opens the manual whenever it is
@@ -16,7 +22,7 @@ namespace App.Toolbar
 		}
 
 		/// <summary>
-		/// Stays null until InitializeCommands runs, so F1InputCommand returns null before then.
+		/// Set by InitializeCommands when the view model is made.
 		/// </summary>
 		ICommand f1InputCommand;
         public ICommand F1InputCommand

@@ -34,7 +34,7 @@ namespace MessageGuard.Notices {
 				// Cleared first so a run that sets nothing returns an empty string, not the last
 				// caller's value.
 				sharedValue = "";
-				new Licensing2.LicenseKeyProvider().Execute(null, Type.GetTypeFromHandle(HandleResolver.GetTypeHandle(33554490)), null, true, false, true, false, "", "", null, false, false, false);
+				new Licensing2.LicenseKeyProvider().ValidateLicense(null, Type.GetTypeFromHandle(HandleResolver.GetTypeHandle(33554490)), null, true, false, true, false, "", "", null, false, false, false);
 				// The section is entered, verified and left in this order, all inside the lock.
 				Licensing.LicenseStore.GetLicensedComponent().EnterSection(LicenseModel.LicenseSection.SharedValue);
 				Licensing.LicenseStore.GetLicensedComponent().VerifySection(LicenseModel.LicenseSection.SharedValue);
@@ -51,7 +51,7 @@ namespace MessageGuard.Notices {
 				sharedValue = "";
 				// The six options are packed by FormatFlags. Their order must match its
 				// parameters.
-				new Licensing2.LicenseKeyProvider().Execute(null, Type.GetTypeFromHandle(HandleResolver.GetTypeHandle(33554490)), null, true, false, true, false, Licensing2.LicenseKeyProvider.FormatFlags(option1, option2, option3, option4, option5, option6), "", null, false, false, false);
+				new Licensing2.LicenseKeyProvider().ValidateLicense(null, Type.GetTypeFromHandle(HandleResolver.GetTypeHandle(33554490)), null, true, false, true, false, Licensing2.LicenseKeyProvider.FormatFlags(option1, option2, option3, option4, option5, option6), "", null, false, false, false);
 				Licensing.LicenseStore.GetLicensedComponent().EnterSection(LicenseModel.LicenseSection.SharedValue);
 				Licensing.LicenseStore.GetLicensedComponent().VerifySection(LicenseModel.LicenseSection.SharedValue);
 				Licensing.LicenseStore.GetLicensedComponent().LeaveSection(LicenseModel.LicenseSection.SharedValue);
@@ -65,7 +65,7 @@ namespace MessageGuard.Notices {
 			lock (Licensing2.LicenseKeyProvider.SyncLock)
 			{
 				// A null result means the entry is rejected, and the section steps are skipped.
-				if (new Licensing2.LicenseKeyProvider().Execute(null, Type.GetTypeFromHandle(HandleResolver.GetTypeHandle(33554490)), null, true, false, false, true, (string)e, "", null, false, false, false) == null)
+				if (new Licensing2.LicenseKeyProvider().ValidateLicense(null, Type.GetTypeFromHandle(HandleResolver.GetTypeHandle(33554490)), null, true, false, false, true, (string)e, "", null, false, false, false) == null)
 				{
 					return false;
 				}

@@ -1,0 +1,8 @@
+namespace ActivationEnums {
+	internal enum ActivationStatus
+	{
+		ClientOnly,
+		ServerClient,
+		ServerUnreachable
+	}
+}

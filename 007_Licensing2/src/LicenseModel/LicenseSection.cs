@@ -1,0 +1,7 @@
+namespace LicenseModel {
+	internal enum LicenseSection
+	{
+		SharedValue,
+		EntryValidation
+	}
+}
