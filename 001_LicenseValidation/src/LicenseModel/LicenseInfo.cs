@@ -261,8 +261,8 @@ namespace LicenseModel
                 // the same record.
                 lock (HardwareLicenseProvider.SyncRoot)
                 {
-                    // Initialize runs before each load, on both the read and the write path.
-                    HardwareLicenseProvider.Initialize(true);
+                    // GetMachineId runs before each load, on both the read and the write path.
+                    HardwareLicenseProvider.GetMachineId();
 
                     HardwareLicenseProvider.LicenseRecord record = null;
                     // The three sources are tried in this order, and the same record is passed by
@@ -308,7 +308,7 @@ namespace LicenseModel
             {
                 lock (HardwareLicenseProvider.SyncRoot)
                 {
-                    HardwareLicenseProvider.Initialize(true);
+                    HardwareLicenseProvider.GetMachineId();
 
                     HardwareLicenseProvider.LicenseRecord record = null;
                     HardwareLicenseProvider.LoadLicenseFromRegistry(ref record, null, true);

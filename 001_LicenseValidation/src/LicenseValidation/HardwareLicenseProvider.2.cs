@@ -7,9 +7,7 @@ using Microsoft.Win32;
 using System.Security.Cryptography;
 using System.Runtime.CompilerServices;
 using System.ComponentModel;
-using Microsoft.Extensions.Logging;
 using System.Management;
-using Bralera.Audibase;
 using System.Security.Permissions;
 using System.Runtime.Versioning;
 
@@ -226,12 +224,12 @@ namespace LicenseValidation
                             }
                         }
                             
-                        // As a last resort the whole key must equal GetFallbackMachineKey exactly.
+                        // As a last resort the whole key must equal GetMachineId exactly.
                         // An empty fallback value is excluded, so a blank key can never pass this
                         // way.
                         if (((Outcome)(outcome)).Tolerance - count < 0)
                         {
-                            s = GetFallbackMachineKey();
+                            s = GetMachineId();
 
                             if (((string)((Outcome)(outcome)).Key) == s && s != "")
                             {

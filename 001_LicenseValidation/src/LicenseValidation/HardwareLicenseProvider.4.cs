@@ -150,10 +150,10 @@ namespace LicenseValidation {
 						ServiceHost.Instance.GetLicense().Status = StatusCodes.StatusCode.ServerTimeout;
 					}
 					else {
-						if (ServiceHost.Instance.GetLicense().GetLocationKind() == LoadLocations.LocationKind.HDD) {
+						if (ServiceHost.Instance.GetLicense().GetLocationKind() == AssetSources.AssetSource.HDD) {
 							ServiceHost.Instance.GetLicense().SaveStatusToDisk(StatusCodes.StatusCode.ServerTimeout);
 						}
-						if (ServiceHost.Instance.GetLicense().GetLocationKind() == LoadLocations.LocationKind.ExternalAssembly) {
+						if (ServiceHost.Instance.GetLicense().GetLocationKind() == AssetSources.AssetSource.ExternalAssembly) {
 							ServiceHost.Instance.GetLicense().SaveStatusToAssembly(StatusCodes.StatusCode.ServerTimeout);
 						}
 					}
@@ -457,10 +457,10 @@ namespace LicenseValidation {
 						ServiceHost.Instance.GetLicense().Status = StatusCodes.StatusCode.ServerTimeout;
 					}
 					else {
-						if (ServiceHost.Instance.GetLicense().GetLocationKind() == LoadLocations.LocationKind.HDD) {
+						if (ServiceHost.Instance.GetLicense().GetLocationKind() == AssetSources.AssetSource.HDD) {
 							ServiceHost.Instance.GetLicense().SaveStatusToDisk(StatusCodes.StatusCode.ServerTimeout);
 						}
-						if (ServiceHost.Instance.GetLicense().GetLocationKind() == LoadLocations.LocationKind.ExternalAssembly) {
+						if (ServiceHost.Instance.GetLicense().GetLocationKind() == AssetSources.AssetSource.ExternalAssembly) {
 							ServiceHost.Instance.GetLicense().SaveStatusToAssembly(StatusCodes.StatusCode.ServerTimeout);
 						}
 					}

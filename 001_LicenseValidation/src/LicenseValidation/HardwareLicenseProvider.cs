@@ -316,15 +316,16 @@ namespace LicenseValidation
         [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static void HandleInvalidLicense(object outcome)
         {
-            // KofqHaahTP only decides whether a message is shown. hKmq5MWbAH decides whether the
-            // window is disabled and the process terminated, even when no message is shown.
-            if (((Outcome)outcome).KofqHaahTP)
+            // ShouldShowMessage only decides whether a message is shown. TerminateOnFailure decides
+            // whether the window is disabled and the process terminated, even when no message is
+            // shown.
+            if (((Outcome)outcome).ShouldShowMessage)
             {
-                string message = (string)((Outcome)outcome).kWuGGNk8XQ;
-                if (((Outcome)outcome).hKmq5MWbAH)
+                string message = (string)((Outcome)outcome).Message;
+                if (((Outcome)outcome).TerminateOnFailure)
                 {
                     if (TimerEnabled)
-                        sqwevfnSCcdW2AXsec.RDo20GZs9f = new System.Threading.Timer(new sqwevfnSCcdW2AXsec().kC82nyL4W0, null, TimerDueTime, 30000);
+                        ShutdownTimer.ActiveTimer = new System.Threading.Timer(new ShutdownTimer().Tick, null, TimerDueTime, 30000);
                     // The window is disabled before the message is shown. Failures are ignored so
                     // the message and shutdown still happen.
                     try { EnableWindow(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle, false); }
@@ -332,9 +333,9 @@ namespace LicenseValidation
                 }
                 ShowMessage(message);
             }
-            ServiceHost.RqbUeDvIRctstwd1UV.daM6zUCU9Z();
-            // Termination comes after daM6zUCU9Z, so that call always runs first.
-            if (((Outcome)outcome).hKmq5MWbAH)
+            ServiceHost.Instance.OnSessionExpired();
+            // Termination comes after OnSessionExpired, so that call always runs first.
+            if (((Outcome)outcome).TerminateOnFailure)
             {
                 try { TerminateProcess(GetCurrentProcess(), 1); }
                 catch { }
@@ -349,17 +350,17 @@ namespace LicenseValidation
             if (((Outcome)outcome).Ibqqg3OM8l)
             {
                 string message = (string)((Outcome)outcome).BXyGFe99Kl;
-                if (((Outcome)outcome).hKmq5MWbAH)
+                if (((Outcome)outcome).TerminateOnFailure)
                 {
                     if (TimerEnabled)
-                        sqwevfnSCcdW2AXsec.RDo20GZs9f = new System.Threading.Timer(new sqwevfnSCcdW2AXsec().kC82nyL4W0, null, TimerDueTime, 30000);
+                        ShutdownTimer.ActiveTimer = new System.Threading.Timer(new ShutdownTimer().Tick, null, TimerDueTime, 30000);
                     try { EnableWindow(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle, false); }
                     catch { }
                 }
                 ShowMessage(message);
             }
-            ServiceHost.RqbUeDvIRctstwd1UV.daM6zUCU9Z();
-            if (((Outcome)outcome).hKmq5MWbAH)
+            ServiceHost.Instance.OnSessionExpired();
+            if (((Outcome)outcome).TerminateOnFailure)
             {
                 try { TerminateProcess(GetCurrentProcess(), 1); }
                 catch { }
@@ -382,7 +383,7 @@ namespace LicenseValidation
                     random.GetBytes(nonce);
                 ulong nonceValue = System.BitConverter.ToUInt64(nonce, 0);
 
-                byte[] machineId = System.Text.Encoding.Unicode.GetBytes(t4tLFicdN3(true, true, true, true, true, true, true));
+                byte[] machineId = System.Text.Encoding.Unicode.GetBytes(BuildMachineKey(true, true, true, true, true, true, true));
                 string overrideId = HrxLjkNq58();
                 if (overrideId != null && overrideId.Length > 0 && overrideId != ResourceStrings.AesProvider.gkoeM1ldU(56376))
                     machineId = System.Text.Encoding.Unicode.GetBytes(overrideId);
@@ -417,7 +418,7 @@ namespace LicenseValidation
                         {
                             string trimmedAddress = address.Trim();
                             LocalLicenseChecker checker = new LocalLicenseChecker(trimmedAddress);
-                            response = checker.QBtGEggm11(request);
+                            response = checker.Exchange(request);
                             if (response != null && response.Length > 0)
                             {
                                 serverAddress = trimmedAddress;
@@ -438,7 +439,7 @@ namespace LicenseValidation
                 else
                 {
                     LocalLicenseChecker checker = new LocalLicenseChecker((string)((Outcome)serverInfo).qeOqhLsTLY);
-                    response = checker.QBtGEggm11(request);
+                    response = checker.Exchange(request);
                 }
 
                 // A first byte of 1 means expired and is checked before decryption. Any other
@@ -459,7 +460,7 @@ namespace LicenseValidation
                 }
 
                 byte[] decrypted = new byte[0];
-                System.Security.Cryptography.SymmetricAlgorithm algorithm = ResourceStrings.AesProvider.BESbVgih4();
+                System.Security.Cryptography.SymmetricAlgorithm algorithm = ResourceStrings.AesProvider.Create();
                 // CBC with the given key and IV. A padding or length error in FlushFinalBlock
                 // throws and is reported as Invalid.
                 algorithm.Mode = System.Security.Cryptography.CipherMode.CBC;
@@ -472,7 +473,7 @@ namespace LicenseValidation
                 output.Close();
                 cryptoStream.Close();
 
-                if (((Outcome)outcome).ib19tA5vAO(decrypted))
+                if (Outcome.VerifySignature(decrypted))
                 {
                     System.IO.MemoryStream stream = new System.IO.MemoryStream(decrypted);
                     System.IO.BinaryReader reader = new System.IO.BinaryReader(stream);
@@ -573,7 +574,7 @@ namespace LicenseValidation
                     random.GetBytes(nonce);
                 ulong nonceValue = System.BitConverter.ToUInt64(nonce, 0);
 
-                byte[] machineId = System.Text.Encoding.Unicode.GetBytes(t4tLFicdN3(true, true, true, true, true, true, true));
+                byte[] machineId = System.Text.Encoding.Unicode.GetBytes(BuildMachineKey(true, true, true, true, true, true, true));
                 string overrideId = HrxLjkNq58();
                 if (overrideId != null && overrideId.Length > 0 && overrideId != ResourceStrings.AesProvider.gkoeM1ldU(56376))
                     machineId = System.Text.Encoding.Unicode.GetBytes(overrideId);
@@ -598,7 +599,7 @@ namespace LicenseValidation
                     factory.Credentials.Windows.ClientCredential = (System.Net.NetworkCredential)credentials;
                 ILicenseService channel = factory.CreateChannel();
 
-                byte[] response = channel.EIGwTGOrLkVIf0FnPhJw9iR(request);
+                byte[] response = channel.Exchange(request);
                 if (response != null && response.Length > 0 && response[0] == 1)
                 {
                     status = StatusCodes.StatusCode.Expired;
@@ -617,7 +618,7 @@ namespace LicenseValidation
                 byte[] payload = response;
                 // This response is checked as it arrives, not decrypted. It has the same
                 // signature, nonce and field layout as the local path.
-                if (Outcome.exn9vbodY4(payload))
+                if (Outcome.VerifySignature(payload))
                 {
                     System.IO.MemoryStream stream = new System.IO.MemoryStream(payload);
                     System.IO.BinaryReader reader = new System.IO.BinaryReader(stream);
@@ -682,7 +683,7 @@ namespace LicenseValidation
         [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static void OnRefreshTick(object sender, object args)
         {
-            jrNXQcXC8K(true);
+            RunCleanup(true);
         }
     }
     #endregion
