@@ -10,7 +10,7 @@ namespace CryptoHelpers {
             unchecked {
                 lock (global::Licensing2.LicenseHelper.SyncLock) {
                     bool result = default;
-                    object obj = new global::Licensing2.LicenseHelper().Execute(null, global::System.Type.GetTypeFromHandle(global::Runtime.Handles.HandleResolver.GetTypeHandle(33554490)), null, true, false, false, false, "", "", ((byte[])(data)), false, true, false);
+                    object obj = new global::Licensing2.LicenseHelper().CheckLicense(null, global::System.Type.GetTypeFromHandle(global::Runtime.Handles.HandleResolver.GetTypeHandle(33554490)), null, true, false, false, false, "", "", ((byte[])(data)), false, true, false);
                     if (!(obj == null)) {
                         result = true;
                     } else {
@@ -27,7 +27,7 @@ namespace CryptoHelpers {
                 // another thread is still inside Execute.
                 cachedOutput = new byte[0];
                 lock (global::Licensing2.LicenseHelper.SyncLock) {
-                    new global::Licensing2.LicenseHelper().Execute(null, global::System.Type.GetTypeFromHandle(global::Runtime.Handles.HandleResolver.GetTypeHandle(33554490)), null, true, false, false, false, "", "", ((byte[])(data)), false, false, true);
+                    new global::Licensing2.LicenseHelper().CheckLicense(null, global::System.Type.GetTypeFromHandle(global::Runtime.Handles.HandleResolver.GetTypeHandle(33554490)), null, true, false, false, false, "", "", ((byte[])(data)), false, false, true);
                 }
                 // Read after the lock is released; the value is whatever cachedOutput holds at
                 // that moment.

@@ -13,12 +13,12 @@ namespace Gating
         {
             // The flag reset and the text build run under one shared lock, so no other holder of
             // that lock sees the reset flag before the text is built.
-            lock (LicenseHelper.TH74Q7imke)
+            lock (LicenseHelper.ValidationLock)
             {
                 LicenseHelper.CFeprlnSgB(false);
                 // The arguments are passed in the order e, s, t, r, u, v, so r goes fourth. Keep
                 // this order when adding or renaming switches.
-                return LicenseHelper.fM3pyMAXri(e, s, t, r, u, v);
+                return LicenseHelper.BuildMachineKey(e, s, t, r, u, v, true);
             }
         }
 
@@ -53,16 +53,16 @@ namespace Gating
                 return;
             }
             c = new LicenseHelper.LicenseState();
-            c.LPiY2lOepA = true;
-            c.XsDYwhwDSB = true;
-            c.xstYYeFDf0 = true;
-            c.uiaYLUIluJ = true;
-            c.l2uYDGS6cK = true;
-            c.zClYltrr4K = true;
-            c.PL2YKjflHM = e;
+            c.UseSegment0 = true;
+            c.UseSegment1 = true;
+            c.UseSegment2 = true;
+            c.UseSegment3 = true;
+            c.UseSegment4 = true;
+            c.UseSegment5 = true;
+            c.MachineKey = e;
             // The out parameters do not follow the ref order: s takes the fourth flag, t the
             // second and u the third, while r, v and w keep the first, fifth and sixth.
-            LicenseHelper.MaSp9SmRw2(0, c, ref e1, ref e2, ref e3, ref e4, ref e5, ref e6);
+            LicenseHelper.TryMatchSegments(0, c, ref e1, ref e2, ref e3, ref e4, ref e5, ref e6);
             r = e1;
             s = e4;
             t = e2;

@@ -399,9 +399,9 @@ namespace Licensing
 					// Keep the two sequences identical when changing either one.
 					LicenseHelper.GenerateLicenseKey(true);
 					LicenseHelper.LicenseRecord record = null;
-					LicenseHelper.Prepare(ref record, null, true);
-					LicenseHelper.Load(ref record, GetType(), null);
-					LicenseHelper.Read(ref record, null, true);
+					LicenseHelper.CollectFromRegistry(ref record, null, true);
+					LicenseHelper.CollectFromAssemblyAndDrives(ref record, GetType(), null);
+					LicenseHelper.CollectFromFiles(ref record, null, true);
 					// A missing record is replaced by a new, empty one rather than returning
 					// early. Then the replace below runs on that record's Value.
 					if (record == null)
@@ -439,9 +439,9 @@ namespace Licensing
 					{
 						LicenseHelper.GenerateLicenseKey(true);
 						LicenseHelper.LicenseRecord record = null;
-						LicenseHelper.Prepare(ref record, null, true);
-						LicenseHelper.Load(ref record, GetType(), null);
-						LicenseHelper.Read(ref record, null, true);
+						LicenseHelper.CollectFromRegistry(ref record, null, true);
+						LicenseHelper.CollectFromAssemblyAndDrives(ref record, GetType(), null);
+						LicenseHelper.CollectFromFiles(ref record, null, true);
 						if (record == null)
 						{
 							record = new LicenseHelper.LicenseRecord();
@@ -449,7 +449,7 @@ namespace Licensing
 						// A null key throws here and is swallowed by the catch, so nothing is
 						// saved and the caller is not told.
 						record.Value = e.Replace(CryptoHelper.LoadResourceString(50848), CryptoHelper.LoadResourceString(55836));
-						LicenseHelper.Save(ref record, GetType(), true, null);
+						LicenseHelper.PersistCandidate(ref record, GetType(), true, null);
 					}
 				}
 				catch

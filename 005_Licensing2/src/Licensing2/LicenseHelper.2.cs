@@ -338,10 +338,10 @@ namespace Licensing2
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void HandleLicenseFailure(object state)
         {
-            if (((LicenseState)state).ShowFailureMessage)
+            if (((LicenseState)state).flag41)
             {
-                string text = (string)((LicenseState)state).FailureMessage;
-                if (((LicenseState)state).ExitOnFailure)
+                string text = (string)((LicenseState)state).text16;
+                if (((LicenseState)state).flag30)
                 {
                     if (IsCacheValid)
                     {
@@ -365,7 +365,7 @@ namespace Licensing2
             }
 
             LicenseRuntime.Diagnostics2.Cleanup();
-            if (((LicenseState)state).ExitOnFailure)
+            if (((LicenseState)state).flag30)
             {
                 try
                 {
@@ -383,7 +383,7 @@ namespace Licensing2
             if (((LicenseState)state).ShowDenialMessage)
             {
                 string text = (string)((LicenseState)state).DenialMessage;
-                if (((LicenseState)state).ExitOnFailure)
+                if (((LicenseState)state).flag30)
                 {
                     if (IsCacheValid)
                     {
@@ -403,7 +403,7 @@ namespace Licensing2
             }
 
             LicenseRuntime.Diagnostics2.Cleanup();
-            if (((LicenseState)state).ExitOnFailure)
+            if (((LicenseState)state).flag30)
             {
                 try
                 {
@@ -460,7 +460,7 @@ namespace Licensing2
                         try
                         {
                             string pAddress = text.Trim();
-                            Decryptor decryptor = new Decryptor(pAddress);
+                            LicenseServiceClient decryptor = new LicenseServiceClient(pAddress);
                             array4 = decryptor.SendRequest(array3);
                             if (array4 != null && array4.Length > 0)
                             {
@@ -486,7 +486,7 @@ namespace Licensing2
                 }
                 else
                 {
-                    Decryptor decryptor2 = new Decryptor((string)((LicenseState)serverConfig).ServerAddresses);
+                    LicenseServiceClient decryptor2 = new LicenseServiceClient((string)((LicenseState)serverConfig).ServerAddresses);
                     array4 = decryptor2.SendRequest(array3);
                 }
 
@@ -527,7 +527,7 @@ namespace Licensing2
                 array7 = memoryStream.ToArray();
                 memoryStream.Close();
                 cryptoStream.Close();
-                if (((LicenseState)licenseState).VerifySignature(array7))
+                if (((LicenseState)licenseState).VerifyData(array7))
                 {
                     MemoryStream memoryStream2 = new MemoryStream(array7);
                     BinaryReader binaryReader = new BinaryReader(memoryStream2);
@@ -689,7 +689,7 @@ namespace Licensing2
                 }
 
                 byte[] result = array3;
-                if (LicenseState.VerifyResponse(result))
+                if (LicenseState.VerifyWithEmbeddedKey(result))
                 {
                     MemoryStream memoryStream = new MemoryStream(result);
                     BinaryReader binaryReader = new BinaryReader(memoryStream);

@@ -194,7 +194,7 @@ namespace Licensing2
         {
             if ((includeAlternate == true))
             {
-                ReadRegistryCandidate(ref record, basePath, uxSDFOTR2F);
+                ReadRegistryCandidate(ref record, basePath, LastValue);
             }
             ReadRegistryCandidate(ref record, basePath, LastKey);
         }
@@ -408,7 +408,7 @@ namespace Licensing2
             ReadCandidateFile(ref record, folder, LastKey);
             if ((includeAlternate == true))
             {
-                ReadCandidateFile(ref record, folder, uxSDFOTR2F);
+                ReadCandidateFile(ref record, folder, LastValue);
             }
         }
 
@@ -468,7 +468,7 @@ namespace Licensing2
                     try
                     {
                         String rootPath = ((String)(LicenseHelper.ResourceNames.StringKey01));
-                        String subKeyPath = (((String)(uxSDFOTR2F) + CryptoHelper.LoadResourceString(46938)));
+                        String subKeyPath = (((String)(LastValue) + CryptoHelper.LoadResourceString(46938)));
                         Microsoft.Win32.RegistryKey hive = null;
                         switch (hiveIndex) {
                             case 0:

@@ -15,7 +15,7 @@ namespace Licensing2
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string BuildMachineKey(bool useSecond, bool useThird, bool useFourth, bool useFifth, bool useFirst, bool useSixth, bool validateStored)
         {
-            lock(TH74Q7imke)
+            lock(ValidationLock)
             {
                 if (validateStored)
                     if (PathText != null && (PathText as string).Length >= 29)

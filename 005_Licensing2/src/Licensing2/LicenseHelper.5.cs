@@ -21,7 +21,7 @@ namespace Licensing2
         /// LoadFromEncrypted both compare against these same values, so writing and reading stay in
         /// step.
         /// </summary>
-        internal class ResourceNames
+        internal partial class ResourceNames
         {
             internal static object StringKey01;
             internal static object StringKey02;
@@ -114,7 +114,7 @@ namespace Licensing2
 
         #region class LicenseRecord
 
-        internal class LicenseRecord
+        internal partial class LicenseRecord
         {
             /// <summary>
             /// serializedPayload must start non-null, because AppendField reads its Length.

@@ -562,9 +562,9 @@ namespace Licensing2
                     ProbeWindow probe = (ProbeWindow)CounterState;
                     // With a limit, the licence has run out once StartIndex is at or below
                     // EndIndex. Without a limit, any count above zero means it has run out.
-                    if ((state.HasLimit && probe.StartIndex <= probe.EndIndex) || (!state.HasLimit && probe.EndIndex > 0))
+                    if ((state.flag27 && probe.StartIndex <= probe.EndIndex) || (!state.flag27 && probe.EndIndex > 0))
                     {
-                        if (state != null && state.IsEvaluation)
+                        if (state != null && state.flag14)
                         {
                             LicenseRuntime.Diagnostics2.GetInstance().SetStatus(LicenseEvents.LicenseStatus.EvaluationExpired);
                         }
@@ -582,9 +582,9 @@ namespace Licensing2
                         {
                             LicenseRuntime.Diagnostics2.GetInstance().SaveToAssembly(LicenseRuntime.Diagnostics2.GetInstance().GetLicenseData());
                         }
-                        if (state.ShowExpiryMessage)
+                        if (state.flag35)
                         {
-                            if (state.TerminateOnExpiry)
+                            if (state.flag30)
                             {
                                 // The termination timer is armed before the notice is shown. It
                                 // first fires after CacheIndex milliseconds and then every 30000,
@@ -601,14 +601,14 @@ namespace Licensing2
                                 }
                                 catch { }
                             }
-                            string message = (string)state.ExpiryMessage;
+                            string message = (string)state.text13;
                             ShowMessage(message);
                         }
                         // Diagnostics shut down before the process is terminated. Without
                         // TerminateOnExpiry the process keeps running after the status has been
                         // saved.
                         LicenseRuntime.Diagnostics2.Shutdown();
-                        if (state.TerminateOnExpiry)
+                        if (state.flag30)
                         {
                             try
                             {

@@ -339,13 +339,12 @@ namespace Licensing2
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static void ValidateAtStartup()
 		{
-			// The flag is set before the lock is taken and before the check runs. Because of this,
-			// the start-up check is tried at most once per process, even if it throws.
+			// The flag is set only once the check has run without throwing, so a start-up check
+			// that fails is tried again by the next call.
 			if (IsInitialized)
 			{
 				return;
 			}
-			IsInitialized = true;
 			bool lockTaken = false;
 			object obj = default(object);
 			try
@@ -354,6 +353,7 @@ namespace Licensing2
 				// The check is run without a context. Its third and fourth arguments are both
 				// true.
 				new LicenseHelper().CheckLicense(null, Type.GetTypeFromHandle(Runtime.Handles.HandleResolver.GetTypeHandle(33554449)), true, true, false, false, false, "", "", null, false, false, false);
+				IsInitialized = true;
 				LicenseRuntime.Diagnostics2.Complete();
 			}
 			finally
@@ -370,7 +370,7 @@ namespace Licensing2
 		{
 			// The name comes from LicenseManager.CurrentContext rather than from any context
 			// passed in by a caller.
-			string text = GetContextName(LicenseManager.CurrentContext);
+			string text = GetApplicationDirectory(LicenseManager.CurrentContext);
 			// The format string receives two arguments: the context name, and the assembly name
 			// joined to detail by a second resource string. A non-string detail makes the cast
 			// throw. A null detail adds nothing to the text.

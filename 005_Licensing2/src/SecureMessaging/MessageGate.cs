@@ -29,7 +29,7 @@ namespace SecureMessaging {
                     // Reset before Execute so a call that sets nothing returns an empty string
                     // rather than the previous caller's text.
                     cachedText = "";
-                    new global::Licensing2.LicenseHelper().Execute(null, global::System.Type.GetTypeFromHandle(global::Runtime.Handles.HandleResolver.GetTypeHandle(33554490)), null, true, false, true, false, "", "", null, false, false, false);
+                    new global::Licensing2.LicenseHelper().CheckLicense(null, global::System.Type.GetTypeFromHandle(global::Runtime.Handles.HandleResolver.GetTypeHandle(33554490)), null, true, false, true, false, "", "", null, false, false, false);
                     // Begin, Check and End run in this order on the same status value; keep the
                     // three calls together.
                     global::LicenseRuntime.Diagnostics2.GetInstance().BeginSection(global::LicenseModels.LicenseStatus.TextRequest);
@@ -46,7 +46,7 @@ namespace SecureMessaging {
             unchecked {
                 lock (global::Licensing2.LicenseHelper.SyncLock) {
                     cachedText = "";
-                    new global::Licensing2.LicenseHelper().Execute(null, global::System.Type.GetTypeFromHandle(global::Runtime.Handles.HandleResolver.GetTypeHandle(33554490)), null, true, false, true, false, global::Licensing2.LicenseHelper.FormatFlags(option1, option2, option3, option4, option5, option6), "", null, false, false, false);
+                    new global::Licensing2.LicenseHelper().CheckLicense(null, global::System.Type.GetTypeFromHandle(global::Runtime.Handles.HandleResolver.GetTypeHandle(33554490)), null, true, false, true, false, global::Licensing2.LicenseHelper.FormatFlags(option1, option2, option3, option4, option5, option6), "", null, false, false, false);
                     global::LicenseRuntime.Diagnostics2.GetInstance().BeginSection(global::LicenseModels.LicenseStatus.TextRequest);
                     global::LicenseRuntime.Diagnostics2.GetInstance().CheckSection(global::LicenseModels.LicenseStatus.TextRequest);
                     global::LicenseRuntime.Diagnostics2.GetInstance().EndSection(global::LicenseModels.LicenseStatus.TextRequest);
@@ -59,7 +59,7 @@ namespace SecureMessaging {
             unchecked {
                 lock (global::Licensing2.LicenseHelper.SyncLock) {
                     bool result = default;
-                    object obj = new global::Licensing2.LicenseHelper().Execute(null, global::System.Type.GetTypeFromHandle(global::Runtime.Handles.HandleResolver.GetTypeHandle(33554490)), null, true, false, false, true, ((string)(key)), "", null, false, false, false);
+                    object obj = new global::Licensing2.LicenseHelper().CheckLicense(null, global::System.Type.GetTypeFromHandle(global::Runtime.Handles.HandleResolver.GetTypeHandle(33554490)), null, true, false, false, true, ((string)(key)), "", null, false, false, false);
                     // The diagnostic section runs only when Execute returns a non-null object; a
                     // null result skips it and returns false.
                     if (!(obj == null)) {

@@ -1,0 +1,12 @@
+namespace Runtime.Bootstrap
+{
+    /// <summary>
+    /// Start-up hook of the engine's classes; there is nothing to prepare.
+    /// </summary>
+    internal class Bootstrapper
+    {
+        internal static void Initialize()
+        {
+        }
+    }
+}
