@@ -108,6 +108,9 @@ namespace Bralera.DataProvider.AmpliDbServer.Context
 
         private static void ApplyGlobalOptions(ModelBuilder modelBuilder)
         {
+            // Guid columns take the database's character set, as the char(36) values of the
+            // initializers' functions do; ascii Guid columns would not compare with those.
+            modelBuilder.UseGuidCollation(string.Empty);
             ApplyEntityDeletedFilter(modelBuilder);
         }
     }

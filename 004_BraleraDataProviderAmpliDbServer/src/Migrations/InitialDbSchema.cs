@@ -9,6 +9,8 @@ using MySqlConnector;
 
 namespace Bralera.DataProvider.AmpliDbServer.Migrations
 {
+    [DbContext(typeof(AmpliDbContext))]
+    [Migration("20240101000000_InitialDbSchema")]
     public partial class InitialDbSchema : Migration
     {
         /// <inheritdoc />

@@ -1,4 +1,5 @@
 using Bralera.DataProvider.AmpliDb.Shared.Model;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 
 namespace Bralera.DataProvider.AmpliDbServer.Context.EntityConfiguration;

@@ -1,3 +1,5 @@
+using Bralera.DataProvider.AmpliDb.Shared.Model;
+
 namespace Bralera.DataProvider.AmpliDbServer.Context.Initializers.Functions;
 
 internal class GetLastTest : FunctionInitializerConfiguration
@@ -14,7 +16,7 @@ internal class GetLastTest : FunctionInitializerConfiguration
             JOIN {Sessions} ON {Tests}.{SessionGuid} = {Sessions}.{nameof(Guid)}
             JOIN {Patients} ON {Sessions}.{PatientGuid} = {Patients}.{nameof(Guid)}
             WHERE {Patients}.{nameof(Guid)} = PatientGuid
-            AND {Tests}.{nameof(IsDeleted)} {NotOperator} 1
+            AND {Tests}.{nameof(AmpliDbObject.IsDeleted)} {NotOperator} 1
             ORDER BY {Tests}.{TimeOfTest} DESC
             LIMIT 1);";
 }

@@ -1,0 +1,6 @@
+namespace Bralera.DataProvider.Api;
+
+/// <summary>A test taken within a session.</summary>
+public interface ITest
+{
+}

@@ -1,0 +1,6 @@
+namespace Bralera.DataProvider.Api.Requests.Custom;
+
+public class SearchTestsRequest<T> : SearchCriteria<T>
+{
+    public ISession Session { get; set; }
+}
