@@ -52,6 +52,7 @@ internal class Program
         app.UseAuthentication();
         app.UseAuthorization();
         app.MapControllers();
+        app.UseSwaggerDocs();
         app.Run();
     }
 

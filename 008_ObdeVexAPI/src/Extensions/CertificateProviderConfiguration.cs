@@ -38,11 +38,16 @@ namespace ObdeVex.API.Extensions
         }
 
         /// <summary>
-        /// Not being an administrator silently skips installation; the server certificate is still
-        /// loaded.
+        /// Not being an administrator, or not running on Windows (no machine root store to install
+        /// into), silently skips installation; the server certificate is still loaded.
         /// </summary>
         internal static void EnsureRootCaCertificateExistsInTrustedRoot()
         {
+            if (!OperatingSystem.IsWindows())
+            {
+                return;
+            }
+
             var currentIdentity = WindowsIdentity.GetCurrent();
             var principal = new WindowsPrincipal(currentIdentity);
 
