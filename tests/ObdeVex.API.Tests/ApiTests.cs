@@ -94,7 +94,7 @@ public class ApiTests : IClassFixture<ApiFixture>
         using var otherCa = CertificateRequestFor("CN=ObdeVex Root CA", null).CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(1));
         using var key = RSA.Create(2048);
         using var otherClient = CertificateRequestFor("CN=ObdeVex Client", key)
-            .Create(otherCa, DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(1), [1, 2, 3, 4])
+            .Create(otherCa, DateTimeOffset.Now.AddDays(-1), otherCa.NotAfter, [1, 2, 3, 4])
             .CopyWithPrivateKey(key);
 
         using var withoutCertificate = fixture.CreateClient(null);
