@@ -89,6 +89,15 @@ public class ApiTests : IClassFixture<ApiFixture>
     }
 
     [Fact]
+    public async Task Requests_ToAnotherHost_AreRefused()
+    {
+        var request = new HttpRequestMessage(HttpMethod.Post, "api/v1/AmpliDbPatient/search") { Content = Json("{}") };
+        request.Headers.Host = "other.example";
+
+        Assert.Equal(HttpStatusCode.Unauthorized, (await client.SendAsync(request)).StatusCode);
+    }
+
+    [Fact]
     public async Task Connections_WithoutTheProjectsClientCertificate_AreRefused()
     {
         using var otherCa = CertificateRequestFor("CN=ObdeVex Root CA", null).CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(1));

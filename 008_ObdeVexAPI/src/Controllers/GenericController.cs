@@ -18,6 +18,7 @@ namespace ObdeVex.API.Controllers
     [Route("api/v{version:apiVersion}/[controller]")]
     [Authorize]
     [ServiceFilter(typeof(ApiKeyAuthFilter))]
+    [ServiceFilter(typeof(LocalhostAuthFilter))]
     [GenerateControllersAutomatically(ModelVersion = "1.0")]
     public class GenericController<T> : ControllerBase
     {
