@@ -1,0 +1,13 @@
+// Stand-in for Prism's Prism.Modularity.InitializationMode (Prism is served by no registry here):
+// only the members the project calls, written from those calls.
+namespace Prism.Modularity
+{
+    public enum InitializationMode
+    {
+        // Initialised at start-up, in catalog order.
+        WhenAvailable,
+
+        // Kept in the catalog but not initialised at start-up.
+        OnDemand,
+    }
+}

@@ -1,0 +1,34 @@
+// Stand-in for Prism's Prism.Modularity.ModuleCatalog (Prism is served by no registry here):
+// only the members the project calls, written from those calls.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Prism.Modularity
+{
+    public class ModuleCatalog : IModuleCatalog
+    {
+        private readonly List<ModuleInfo> _modules = new List<ModuleInfo>();
+
+        public IReadOnlyList<ModuleInfo> Modules => _modules;
+
+        public ModuleCatalog AddModule(Type moduleType)
+        {
+            AddModule(moduleType, InitializationMode.WhenAvailable);
+            return this;
+        }
+
+        public IModuleCatalog AddModule(Type moduleType, InitializationMode initializationMode)
+        {
+            if (moduleType == null)
+                throw new ArgumentNullException(nameof(moduleType));
+            if (!typeof(IModule).IsAssignableFrom(moduleType))
+                throw new ArgumentException($"{moduleType} does not implement {typeof(IModule)}.", nameof(moduleType));
+            if (_modules.Any(m => m.ModuleType == moduleType))
+                throw new ArgumentException($"{moduleType} is already in the module catalog.", nameof(moduleType));
+
+            _modules.Add(new ModuleInfo(moduleType, initializationMode));
+            return this;
+        }
+    }
+}
