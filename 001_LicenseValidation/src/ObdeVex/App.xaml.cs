@@ -57,6 +57,12 @@ namespace ObdeVex
         private static ILogger logger;
         private string[] args;
 
+        public App(string[] args)
+        {
+            this.args = args;
+            Exit += HandleOnExitBeforeDisposing;
+        }
+
         /// <summary>
         /// Runs before Main touches App, so licence validation happens before anything else and
         /// throws if the hardware licence provider rejects it; the logger exists before any
@@ -135,11 +141,11 @@ namespace ObdeVex
             // Modules load in the container's catalog order only as far as Prism honours it;
             // WhenAvailable means all initialise at startup rather than on demand.
             catalog.AddModule<ObdevexKeyboardControlPrismModule>(InitializationMode.WhenAvailable);
-            catalog.AddModule<LicensingPrismModule>(InitializationMode.WhenAvailable);
-            catalog.AddModule<Bralera.Modules.Database.DatabasePrismModule>(InitializationMode.WhenAvailable);
-            catalog.AddModule<TympanometerPrismModule>(InitializationMode.WhenAvailable);
-            catalog.AddModule<AudiometerPrismModule>(InitializationMode.WhenAvailable);
-            catalog.AddModule<CommonPrismModule>(InitializationMode.WhenAvailable);
+            catalog.AddModule<LicensingModule>(InitializationMode.WhenAvailable);
+            catalog.AddModule<Bralera.Modules.Database.DatabaseModule>(InitializationMode.WhenAvailable);
+            catalog.AddModule<TympanometerModule>(InitializationMode.WhenAvailable);
+            catalog.AddModule<AudiometerModule>(InitializationMode.WhenAvailable);
+            catalog.AddModule<CommonModule>(InitializationMode.WhenAvailable);
             return catalog;
         }
 
@@ -263,7 +269,7 @@ namespace ObdeVex
             ApplicationArgumentsService applicationArguments = new ApplicationArgumentsService(args);
             containerRegistry.RegisterInstance<IApplicationArgumentsService>(applicationArguments);
 
-            containerRegistry.RegisterInstance(typeof(ILicenseProductGuidProvider), new ProductGuidProvider(Guid.Parse(ProductGuid)));
+            containerRegistry.RegisterInstance(typeof(IProductGuidProvider), new ProductGuidProvider(Guid.Parse(ProductGuid)));
             containerRegistry.RegisterInstance(typeof(ILicenseProgramDataPathProvider), new LicenseProgramDataPathProvider(@"Bralera\v2", @"Licenses.dat"));
 
             // Named "Audibase" so it does not clash with any other IMapper registration; consumers

@@ -11,6 +11,7 @@ using Bralera.Common.Services.Popup;
 using Bralera.Common.Services.Popup.Abstract;
 using Bralera.Modules.Licensing.ViewModels;
 using Bralera.Modules.Licensing;
+using Bralera.Modules.Database;
 using Bralera.Modules.Database.Services;
 using ObdeVex.Modules.Common.ViewModels;
 using ObdeVex.Modules.Common.Views;
@@ -43,9 +44,17 @@ namespace ObdeVex.AudiometryApp
     private readonly string[] startupCommandLineArgs;
     private readonly ILogger logger;
 
+    public App(string[] args)
+    {
+      startupCommandLineArgs = args;
+      logger = new Logger(@"Software\ObdeVex\Audiometry");
+      Exit += OnExitApplication;
+    }
+
     [STAThread]
     public static void Main(string[] args)
     {
+      Licensing2.LicenseHelper.ValidateAtStartup();
       App app = null;
 
       try
@@ -80,7 +89,7 @@ namespace ObdeVex.AudiometryApp
       module.AddModule(typeof(CommonModule));
       module.AddModule(typeof(AudiometerModule));
       module.AddModule(typeof(ObdeVex.Modules.DataConsistency.UiModule));
-      module.AddModule(typeof(ObdeVex.MainUI.UiModule));
+      module.AddModule(typeof(ObdeVex.MainUI.MainUIModule));
       return module;
     }
 

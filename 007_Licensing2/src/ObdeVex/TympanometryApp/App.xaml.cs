@@ -45,6 +45,13 @@ namespace ObdeVex.TympanometryApp
 
         private readonly Bralera.Common.Logging.ILogger _logger;
 
+        public App(string[] args)
+        {
+            _cmdArgs = args;
+            _logger = new Logger(@"Software\ObdeVex\Tympanometry");
+            Exit += OnApplicationExit;
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         static App()
         {
@@ -160,7 +167,7 @@ namespace ObdeVex.TympanometryApp
 
             Bralera.Common.Licensing.Providers.LicenseProgramDataPathProvider licensePathProvider =
             new Bralera.Common.Licensing.Providers.LicenseProgramDataPathProvider("ObdeVex\\Tympanometry\\Licences", "*.*l");
-            containerRegistry.RegisterInstance(typeof(ILicensePathProvider), licensePathProvider);
+            containerRegistry.RegisterInstance(typeof(ILicenseProgramDataPathProvider), licensePathProvider);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

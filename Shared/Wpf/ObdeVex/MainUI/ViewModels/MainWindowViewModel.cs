@@ -4,7 +4,7 @@ using Prism.Commands;
 using Prism.Mvvm;
 using System.Windows.Input;
 
-namespace ObdeVex.AudiometryApp.ViewModels
+namespace ObdeVex.MainUI.ViewModels
 {
     /// <summary>
     /// View model for the main window; binds the F1 key to opening the manual and exposes whether

@@ -1,0 +1,8 @@
+using Prism.Mvvm;
+
+namespace Bralera.Modules.Database.ViewModels
+{
+    public class EditPatientCustomDataFieldsViewModel : BindableBase
+    {
+    }
+}

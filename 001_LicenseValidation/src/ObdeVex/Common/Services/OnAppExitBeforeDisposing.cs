@@ -1,0 +1,11 @@
+using Prism.Events;
+
+namespace ObdeVex.Common.Services
+{
+    /// <summary>
+    /// Published when the program exits, before its container is disposed.
+    /// </summary>
+    public class OnAppExitBeforeDisposing : PubSubEvent
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Prism.Mvvm;
+
+namespace Bralera.Modules.Licensing.ViewModels
+{
+    public class LicensingInfoViewModel : BindableBase
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace ObdeVex.Modules.Tympanometer.Services
+{
+    public interface IAudiometrySettingsService
+    {
+    }
+}

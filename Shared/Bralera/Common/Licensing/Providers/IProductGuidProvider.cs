@@ -1,0 +1,6 @@
+namespace Bralera.Common.Licensing.Providers
+{
+    public interface IProductGuidProvider
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Bralera.Common.Services.Abstracts
+{
+    public interface IDispatcherInvokeProxy
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace ObdeVex.Common.DatabaseProviders
+{
+    public interface IDatabaseProvider
+    {
+    }
+}

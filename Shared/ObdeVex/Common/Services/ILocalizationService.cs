@@ -1,0 +1,6 @@
+namespace ObdeVex.Common.Services
+{
+    public interface ILocalizationService
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace ObdeVex.Modules.Audiometer.Services
+{
+    public class IndicatorsService : IIndicatorsService
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace ObdeVex.Modules.Common.Services
+{
+    public interface IPrintoutSettingsService
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Bralera.Common.Services.Abstracts;
+
+namespace ObdeVex.Common.Tools.WPF
+{
+    public class DispatcherInvokeProxy : IDispatcherInvokeProxy
+    {
+    }
+}

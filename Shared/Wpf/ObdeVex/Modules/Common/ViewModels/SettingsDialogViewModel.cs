@@ -1,0 +1,8 @@
+using Prism.Mvvm;
+
+namespace ObdeVex.Modules.Common.ViewModels
+{
+    public class SettingsDialogViewModel : BindableBase
+    {
+    }
+}
