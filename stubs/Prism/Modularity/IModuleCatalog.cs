@@ -7,7 +7,7 @@ namespace Prism.Modularity
 {
     public interface IModuleCatalog
     {
-        IReadOnlyList<ModuleInfo> Modules { get; }
+        IReadOnlyList<Type> Modules { get; }
 
         IModuleCatalog AddModule(Type moduleType, InitializationMode initializationMode);
     }

@@ -4,10 +4,7 @@ namespace Prism.Modularity
 {
     public enum InitializationMode
     {
-        // Initialised at start-up, in catalog order.
+        // Initialised at start-up, in catalog order: the only mode the project uses.
         WhenAvailable,
-
-        // Kept in the catalog but not initialised at start-up.
-        OnDemand,
     }
 }

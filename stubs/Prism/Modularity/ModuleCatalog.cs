@@ -2,15 +2,14 @@
 // only the members the project calls, written from those calls.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace Prism.Modularity
 {
     public class ModuleCatalog : IModuleCatalog
     {
-        private readonly List<ModuleInfo> _modules = new List<ModuleInfo>();
+        private readonly List<Type> _modules = new List<Type>();
 
-        public IReadOnlyList<ModuleInfo> Modules => _modules;
+        public IReadOnlyList<Type> Modules => _modules;
 
         public ModuleCatalog AddModule(Type moduleType)
         {
@@ -24,10 +23,10 @@ namespace Prism.Modularity
                 throw new ArgumentNullException(nameof(moduleType));
             if (!typeof(IModule).IsAssignableFrom(moduleType))
                 throw new ArgumentException($"{moduleType} does not implement {typeof(IModule)}.", nameof(moduleType));
-            if (_modules.Any(m => m.ModuleType == moduleType))
+            if (_modules.Contains(moduleType))
                 throw new ArgumentException($"{moduleType} is already in the module catalog.", nameof(moduleType));
 
-            _modules.Add(new ModuleInfo(moduleType, initializationMode));
+            _modules.Add(moduleType);
             return this;
         }
     }

@@ -18,14 +18,11 @@ namespace Prism.Modularity
             return catalog.AddModule(typeof(T), initializationMode);
         }
 
-        // Makes the WhenAvailable modules through the container, in catalog order, then calls
+        // Makes the modules through the container, in catalog order, then calls
         // RegisterTypes on each of them, then OnInitialized on each of them.
         public static void InitializeModules(this IModuleCatalog catalog, IContainerExtension container)
         {
-            List<IModule> modules = catalog.Modules
-                .Where(m => m.InitializationMode == InitializationMode.WhenAvailable)
-                .Select(m => (IModule)container.Resolve(m.ModuleType))
-                .ToList();
+            List<IModule> modules = catalog.Modules.Select(type => (IModule)container.Resolve(type)).ToList();
 
             foreach (IModule module in modules)
                 module.RegisterTypes(container);
