@@ -17,7 +17,7 @@ internal class Program
             // server is configured, and only if the process has administrator rights.
             CertificateProviderConfiguration.EnsureRootCaCertificateExistsInTrustedRoot();
 
-            var serverCertificate = CertificateProviderConfiguration.GetCertificate("ObdeVex.API.obdeVex.pfx", "<server-certificate-password>");
+            var serverCertificate = CertificateProviderConfiguration.GetCertificate("ObdeVex.API.obdeVex.pfx", builder.Configuration["ServerCertificatePassword"]);
 
             opt.ConfigureHttpsDefaults(options =>
             {
@@ -36,7 +36,7 @@ internal class Program
         builder.Services.Configure<Microsoft.AspNetCore.Routing.RouteOptions>(options => options.LowercaseUrls = true);
         builder.Services.ConfigureApiVersioning();
         builder.Services.ConfigureSwagger();
-        builder.Services.ConfigureCertificateProvider();
+        builder.Services.ConfigureCertificateProvider(builder.Configuration["ServerCertificatePassword"]);
         builder.Services.ConfigureAuth();
         builder.Services.AddAndConfigureDbContext(builder.Configuration?.GetConnectionString("DbConnectionString"));
 
@@ -45,7 +45,9 @@ internal class Program
         // Migrations run before any middleware, so the schema is current before the first request
         // is served.
         app.MigrateDatabaseToLatestMigration();
-        app.UseCertificateForwarding();
+        // A forwarded certificate header is only taken where the connection brought no TLS client
+        // certificate, so it never replaces the one that the handshake checked.
+        app.UseWhen(context => context.Connection.ClientCertificate == null, branch => branch.UseCertificateForwarding());
         app.UseHttpsRedirection();
         // Authentication must come before authorization so the certificate principal exists when
         // policies and filters run.

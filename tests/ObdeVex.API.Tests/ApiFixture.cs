@@ -7,11 +7,11 @@ namespace ObdeVex.API.Tests;
 
 /// <summary>
 /// Runs the ObdeVex.API program on https://localhost with a free loopback port, the project's CA
-/// trusted through SSL_CERT_FILE, over the MariaDB of appsettings.json.
+/// trusted through SSL_CERT_FILE, over the MariaDB of appsettings.json, with an API key of its own.
 /// </summary>
 public sealed class ApiFixture : IAsyncLifetime
 {
-    public const string ApiKey = "<api-key>";
+    public const string ApiKey = "obdevex-test-key";
 
     private Process? api;
 
@@ -53,7 +53,7 @@ public sealed class ApiFixture : IAsyncLifetime
         listener.Stop();
         BaseUrl = $"https://localhost:{port}/";
 
-        var startInfo = new ProcessStartInfo(Path.Combine(AppContext.BaseDirectory, "ObdeVex.API"), $"--urls {BaseUrl}")
+        var startInfo = new ProcessStartInfo(Path.Combine(AppContext.BaseDirectory, "ObdeVex.API"), $"--urls {BaseUrl} --ApiKey {ApiKey}")
         {
             RedirectStandardOutput = true,
             RedirectStandardError = true,

@@ -113,6 +113,16 @@ public class ApiTests : IClassFixture<ApiFixture>
         await Assert.ThrowsAnyAsync<HttpRequestException>(() => withOtherCertificate.PostAsync("api/v1/AmpliDbPatient/search", Json("{}")));
     }
 
+    [Fact]
+    public async Task ForwardedCertificateHeader_DoesNotReplaceTheConnectionsCertificate()
+    {
+        using var selfSigned = CertificateRequestFor("CN=ObdeVex Client", RSA.Create(2048)).CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(1));
+        var request = new HttpRequestMessage(HttpMethod.Post, "api/v1/AmpliDbPatient/search") { Content = Json("{}") };
+        request.Headers.Add("X-Client-Cert", Convert.ToBase64String(selfSigned.RawData));
+
+        Assert.Equal(HttpStatusCode.OK, (await client.SendAsync(request)).StatusCode);
+    }
+
     private static CertificateRequest CertificateRequestFor(string subject, RSA? key)
     {
         var request = new CertificateRequest(subject, key ?? RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);

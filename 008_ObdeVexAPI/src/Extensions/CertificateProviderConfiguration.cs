@@ -11,15 +11,15 @@ namespace ObdeVex.API.Extensions
 {
     internal static class CertificateProviderConfiguration
     {
-        internal static void ConfigureCertificateProvider(this IServiceCollection services)
+        internal static void ConfigureCertificateProvider(this IServiceCollection services, string? certificatePassword)
         {
             // The certificate is loaded once at registration time and shared for the whole
             // process.
-            services.AddSingleton<ICertificateProvider>(new CertificateProvider(GetCertificate("ObdeVex.API.obdeVex.pfx", "<server-certificate-password>")));
+            services.AddSingleton<ICertificateProvider>(new CertificateProvider(GetCertificate("ObdeVex.API.obdeVex.pfx", certificatePassword)));
             services.AddSingleton<ICertificateValidationService, CertificateValidationService>();
         }
 
-        internal static X509Certificate2 GetCertificate(string certificatePath, string certificatePassword)
+        internal static X509Certificate2 GetCertificate(string certificatePath, string? certificatePassword)
         {
             Assembly assembly = Assembly.GetExecutingAssembly();
 
@@ -54,8 +54,8 @@ namespace ObdeVex.API.Extensions
             if (principal.IsInRole(WindowsBuiltInRole.Administrator))
             {
                 // The names are manifest resource names built as namespace plus file name, not
-                // file system paths.
-                var rootCertificate = GetCertificate("ObdeVex.API.obdeVexCA.pfx", "<root-ca-certificate-password>");
+                // file system paths. Only the root CA's public certificate is embedded.
+                var rootCertificate = GetCertificate("ObdeVex.API.obdeVexCA.crt", null);
                 using (var store = new X509Store(StoreName.Root, StoreLocation.LocalMachine))
                 {
                     store.Open(OpenFlags.ReadWrite);

@@ -1,10 +1,18 @@
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;
+using Microsoft.Extensions.Configuration;
 
 namespace ObdeVex.API.Filters
 {
     public class ApiKeyAuthFilter : IAuthorizationFilter
     {
+        private readonly IConfiguration configuration;
+
+        public ApiKeyAuthFilter(IConfiguration configuration)
+        {
+            this.configuration = configuration;
+        }
+
         /// <summary>
         /// A missing header yields a null or empty string, which never equals the key, so the
         /// request is rejected.
@@ -13,8 +21,8 @@ namespace ObdeVex.API.Filters
         {
             var headerAuthKey = (string)context.HttpContext.Request.Headers["ObdeVex-X-API-Key"]!;
 
-            // Exact, case-sensitive comparison against a single fixed key.
-            if (headerAuthKey != "<api-key>")
+            // Exact, case-sensitive comparison against the key of the ApiKey setting.
+            if (headerAuthKey != configuration.GetRequiredSection("ApiKey").Value)
             {
                 context.Result = new UnauthorizedResult();
             }
