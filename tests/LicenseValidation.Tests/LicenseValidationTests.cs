@@ -1,5 +1,8 @@
 using System;
 using System.ComponentModel;
+using System.Linq;
+using System.Runtime.InteropServices;
+using AsyncPluggableProtocol;
 using LicenseEnums;
 using LicenseModel;
 using LicenseValidation;
@@ -84,5 +87,13 @@ namespace LicenseValidation.Tests
             Assert.ThrowsAny<NotSupportedException>(() => HardwareLicenseProvider.ValidateLicenseKey(6, outcome, ref second, ref third, ref fourth, ref fifth, ref first, ref sixth));
             Assert.False(second || third || fourth || fifth || first || sixth);
         }
-    }
+    
+        [Fact]
+        public void ProtocolStructs_HaveTheNativeLayout()
+        {
+            int pointer = IntPtr.Size;
+            Assert.Equal(new[] { 0, 4, 8, 8 + pointer }, new[] { "grfFlags", "dwState", "pData", "cbData" }.Select(f => (int)Marshal.OffsetOf<PROTOCOLDATA>(f)));
+            Assert.Equal(pointer, (int)Marshal.OffsetOf<SECURITY_ATTRIBUTES>("lpSecurityDescriptor"));
+        }
+}
 }

@@ -50,13 +50,13 @@ namespace AsyncPluggableProtocol
 
         void SetSessionOption(
             [In] int dwOption,
-            [In, MarshalAs(UnmanagedType.I4)] IntPtr pBuffer,
+            [In] IntPtr pBuffer,
             [In] int dwBufferLength,
             [In] int dwReserved);
 
         void GetSessionOption(
             [In] int dwOption,
-            [MarshalAs(UnmanagedType.I4)] IntPtr pBuffer,
+            IntPtr pBuffer,
             [In, Out] ref int pdwBufferLength,
             [In] int dwReserved);
     }

@@ -33,13 +33,13 @@ namespace AsyncPluggableProtocol
     /// </summary>
     public struct PROTOCOLDATA
     {
+        private readonly uint grfFlags;
         private readonly uint dwState;
-        private readonly uint cbData;
         private readonly IntPtr pData;
-        private readonly ulong grfFlags;
+        private readonly uint cbData;
     }
 
-    [StructLayout(LayoutKind.Sequential, Pack = 4)]
+    [StructLayout(LayoutKind.Sequential)]
     [ComConversionLoss]
     public struct SECURITY_ATTRIBUTES
     {
@@ -52,7 +52,7 @@ namespace AsyncPluggableProtocol
         public int bInheritHandle;
     }
 
-    [StructLayout(LayoutKind.Sequential, Pack = 4)]
+    [StructLayout(LayoutKind.Sequential)]
     public struct STGMEDIUM
     {
         public uint tymed;
