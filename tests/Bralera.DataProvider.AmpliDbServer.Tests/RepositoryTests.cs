@@ -145,8 +145,37 @@ public class RepositoryTests : IClassFixture<DatabaseFixture>
         Service(service => service.Delete<AmpliDbInstrumentVerification>(verification.Guid));
 
         Assert.DoesNotContain(Service(service => service.Get<AmpliDbInstrumentVerification>()), item => item.Guid == verification.Guid);
+        Assert.Contains(Service(service => service.Get(new SearchCriteria<AmpliDbInstrumentVerification> { IncludeDeletedEntities = true })), item => item.Guid == verification.Guid);
+        Assert.Contains(Service(service => service.GetAsync(new SearchCriteria<AmpliDbInstrumentVerification> { IncludeDeletedEntities = true }).Result), item => item.Guid == verification.Guid);
         var deleted = Service(service => service.Get(new SearchCriteria<AmpliDbInstrumentVerification> { Predicate = item => item.Guid == verification.Guid, IncludeDeletedEntities = true })).Single();
         Assert.Null(deleted.ExaminerGuid);
+    }
+
+    [Fact]
+    public void DeletingAnExaminer_KeepsItsSessions()
+    {
+        var examiner = Service(service => service.Insert(new AmpliDbExaminer()))[0];
+        var patient = Service(service => service.Insert(NewPatient("ExaminerDeleted")))[0];
+        var session = Service(service => service.Insert(new AmpliDbSession { PatientGuid = patient.Guid, ExaminerGuid = examiner.Guid }))[0];
+
+        Service(service => service.Delete<AmpliDbExaminer>(examiner.Guid));
+        Assert.Single(Service(service => service.Get<AmpliDbSession>(item => item.Guid == session.Guid)));
+
+        Service(service => service.Delete<AmpliDbExaminer>(new DeleteRequest { EntityGuids = new[] { examiner.Guid }, ShouldDeletePermanently = true }));
+        Assert.Null(Service(service => service.Get<AmpliDbSession>(item => item.Guid == session.Guid)).Single().ExaminerGuid);
+    }
+
+    [Fact]
+    public void DeletingAnIndicator_KeepsTheTestsOtherIndicators()
+    {
+        var (_, test) = NewPatientWithIndicators(new AmpliDbHseIndicator { LeftHseCat = 1, RightHseCat = 1 }, 10, 15);
+        var hseGuid = test.IndicatorsProxy.AmpliDbHseIndicator.Guid;
+
+        Service(service => service.Delete<AmpliDbHseIndicator>(new DeleteRequest { EntityGuids = new[] { hseGuid }, ShouldDeletePermanently = true }));
+
+        var proxy = Service(service => service.Get<AmpliDbIndicatorsProxy>(item => item.TestGuid == test.Guid)).Single();
+        Assert.Null(proxy.HseIndicatorGuid);
+        Assert.Equal(15, proxy.AmpliDbPtaIndicator.PtaRight);
     }
 
     [Fact]

@@ -871,32 +871,32 @@ namespace Bralera.DataProvider.AmpliDbServer.Migrations
                     b.HasOne("Bralera.DataProvider.AmpliDb.Shared.Model.AmpliDbFireServiceIndicator", "AmpliDbFireServiceIndicator")
                         .WithOne("AmpliDbIndicatorsProxy")
                         .HasForeignKey("Bralera.DataProvider.AmpliDb.Shared.Model.AmpliDbIndicatorsProxy", "FireServiceIndicatorGuid")
-                        .OnDelete(DeleteBehavior.Cascade);
+                        .OnDelete(DeleteBehavior.SetNull);
 
                     b.HasOne("Bralera.DataProvider.AmpliDb.Shared.Model.AmpliDbHseIndicator", "AmpliDbHseIndicator")
                         .WithOne("AmpliDbIndicatorsProxy")
                         .HasForeignKey("Bralera.DataProvider.AmpliDb.Shared.Model.AmpliDbIndicatorsProxy", "HseIndicatorGuid")
-                        .OnDelete(DeleteBehavior.Cascade);
+                        .OnDelete(DeleteBehavior.SetNull);
 
                     b.HasOne("Bralera.DataProvider.AmpliDb.Shared.Model.AmpliDbNihlIndicator", "AmpliDbNihlIndicator")
                         .WithOne("AmpliDbIndicatorsProxy")
                         .HasForeignKey("Bralera.DataProvider.AmpliDb.Shared.Model.AmpliDbIndicatorsProxy", "NihlIndicatorGuid")
-                        .OnDelete(DeleteBehavior.Cascade);
+                        .OnDelete(DeleteBehavior.SetNull);
 
                     b.HasOne("Bralera.DataProvider.AmpliDb.Shared.Model.AmpliDbPhlIndicator", "AmpliDbPhlIndicator")
                         .WithOne("AmpliDbIndicatorsProxy")
                         .HasForeignKey("Bralera.DataProvider.AmpliDb.Shared.Model.AmpliDbIndicatorsProxy", "PhlIndicatorGuid")
-                        .OnDelete(DeleteBehavior.Cascade);
+                        .OnDelete(DeleteBehavior.SetNull);
 
                     b.HasOne("Bralera.DataProvider.AmpliDb.Shared.Model.AmpliDbPtaIndicator", "AmpliDbPtaIndicator")
                         .WithOne("AmpliDbIndicatorsProxy")
                         .HasForeignKey("Bralera.DataProvider.AmpliDb.Shared.Model.AmpliDbIndicatorsProxy", "PtaIndicatorGuid")
-                        .OnDelete(DeleteBehavior.Cascade);
+                        .OnDelete(DeleteBehavior.SetNull);
 
                     b.HasOne("Bralera.DataProvider.AmpliDb.Shared.Model.AmpliDbPulheemsIndicator", "AmpliDbPulheemsIndicator")
                         .WithOne("AmpliDbIndicatorsProxy")
                         .HasForeignKey("Bralera.DataProvider.AmpliDb.Shared.Model.AmpliDbIndicatorsProxy", "PulheemsIndicatorGuid")
-                        .OnDelete(DeleteBehavior.Cascade);
+                        .OnDelete(DeleteBehavior.SetNull);
 
                     b.Navigation("AmpliDbFireServiceIndicator");
 
@@ -947,7 +947,7 @@ namespace Bralera.DataProvider.AmpliDbServer.Migrations
                     b.HasOne("Bralera.DataProvider.AmpliDb.Shared.Model.AmpliDbExaminer", "Examiner")
                         .WithMany("AmpliSessions")
                         .HasForeignKey("ExaminerGuid")
-                        .OnDelete(DeleteBehavior.Cascade);
+                        .OnDelete(DeleteBehavior.SetNull);
 
                     b.HasOne("Bralera.DataProvider.AmpliDb.Shared.Model.AmpliDbPatient", "Patient")
                         .WithMany("AmpliSessions")

@@ -19,41 +19,41 @@ internal class AmpliDbIndicatorsProxyConfiguration : BaseConfiguration<AmpliDbIn
             .OnDelete(DeleteBehavior.Cascade);
 
         // Each indicator link is optional; the foreign key sits on the proxy, so deleting an
-        // indicator deletes the proxy that points to it.
+        // indicator clears that link and keeps the proxy with its other links.
         modelBuilder.HasOne(proxy => proxy.AmpliDbHseIndicator)
             .WithOne(indicator => indicator.AmpliDbIndicatorsProxy)
             .HasForeignKey<AmpliDbIndicatorsProxy>(x => x.HseIndicatorGuid)
             .IsRequired(required: false)
-            .OnDelete(DeleteBehavior.Cascade);
+            .OnDelete(DeleteBehavior.SetNull);
 
         modelBuilder.HasOne(proxy => proxy.AmpliDbNihlIndicator)
             .WithOne(indicator => indicator.AmpliDbIndicatorsProxy)
             .HasForeignKey<AmpliDbIndicatorsProxy>(x => x.NihlIndicatorGuid)
             .IsRequired(required: false)
-            .OnDelete(DeleteBehavior.Cascade);
+            .OnDelete(DeleteBehavior.SetNull);
 
         modelBuilder.HasOne(proxy => proxy.AmpliDbPhlIndicator)
             .WithOne(indicator => indicator.AmpliDbIndicatorsProxy)
             .HasForeignKey<AmpliDbIndicatorsProxy>(x => x.PhlIndicatorGuid)
             .IsRequired(required: false)
-            .OnDelete(DeleteBehavior.Cascade);
+            .OnDelete(DeleteBehavior.SetNull);
 
         modelBuilder.HasOne(proxy => proxy.AmpliDbPtaIndicator)
             .WithOne(indicator => indicator.AmpliDbIndicatorsProxy)
             .HasForeignKey<AmpliDbIndicatorsProxy>(x => x.PtaIndicatorGuid)
             .IsRequired(required: false)
-            .OnDelete(DeleteBehavior.Cascade);
+            .OnDelete(DeleteBehavior.SetNull);
 
         modelBuilder.HasOne(proxy => proxy.AmpliDbPulheemsIndicator)
             .WithOne(indicator => indicator.AmpliDbIndicatorsProxy)
             .HasForeignKey<AmpliDbIndicatorsProxy>(x => x.PulheemsIndicatorGuid)
             .IsRequired(required: false)
-            .OnDelete(DeleteBehavior.Cascade);
+            .OnDelete(DeleteBehavior.SetNull);
 
         modelBuilder.HasOne(proxy => proxy.AmpliDbFireServiceIndicator)
             .WithOne(indicator => indicator.AmpliDbIndicatorsProxy)
             .HasForeignKey<AmpliDbIndicatorsProxy>(x => x.FireServiceIndicatorGuid)
             .IsRequired(required: false)
-            .OnDelete(DeleteBehavior.Cascade);
+            .OnDelete(DeleteBehavior.SetNull);
     }
 }

@@ -20,14 +20,14 @@ internal class AmpliDbSessionConfiguration : BaseConfiguration<AmpliDbSession>
             .Ignore(ampliDbSession => ampliDbSession.Examiner)
             .Ignore(amplidbSession => amplidbSession.Tests);
         
-        // ExaminerGuid may be null; when it is set, deleting the examiner removes that examiner's
+        // ExaminerGuid may be null; deleting the examiner clears it and keeps that examiner's
         // sessions.
         modelBuilder
             .HasOne(ampliDbSession => ampliDbSession.Examiner)
             .WithMany(ampliDbExaminer => ampliDbExaminer.AmpliSessions)
             .HasForeignKey(ampliDbSession => ampliDbSession.ExaminerGuid)
             .IsRequired(false)
-            .OnDelete(DeleteBehavior.Cascade);
+            .OnDelete(DeleteBehavior.SetNull);
         
         // Deleting a patient removes its sessions, and through the test mapping it also removes
         // their tests.

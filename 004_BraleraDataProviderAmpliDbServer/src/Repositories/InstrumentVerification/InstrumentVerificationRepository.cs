@@ -40,10 +40,12 @@ namespace Bralera.DataProvider.AmpliDbServer.Repositories.InstrumentVerification
                 data = data.IgnoreQueryFilters();
             }
             
-            // Without a predicate, only rows whose IsDeleted is false are returned.
+            // Without a predicate, only rows whose IsDeleted is false are returned, unless deleted
+            // rows are asked for.
+            var includeDeleted = searchCriteria?.IncludeDeletedEntities == true;
             if (searchCriteria?.Predicate == null)
             {
-                return data.Where(instrumentVerification => instrumentVerification.IsDeleted == false).ToArray();
+                return data.Where(instrumentVerification => includeDeleted || instrumentVerification.IsDeleted == false).ToArray();
             }
 
             return data.Where(searchCriteria.Predicate).ToArray();
@@ -59,14 +61,15 @@ namespace Bralera.DataProvider.AmpliDbServer.Repositories.InstrumentVerification
                                  .Include(instrumentVerification => instrumentVerification.Examiner)
                                  .AsQueryable();
 
-            if (searchCriteria?.IncludeDeletedEntities ?? false)
+            var includeDeleted = searchCriteria?.IncludeDeletedEntities ?? false;
+            if (includeDeleted)
             {
                 data = data.IgnoreQueryFilters();
             }
 
             if (searchCriteria?.Predicate == null)
             {
-                return await data.Where(instrumentVerification => instrumentVerification.IsDeleted == false)
+                return await data.Where(instrumentVerification => includeDeleted || instrumentVerification.IsDeleted == false)
                                  .ToArrayAsync();
             }
 

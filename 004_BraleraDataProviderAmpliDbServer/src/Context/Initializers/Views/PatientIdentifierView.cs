@@ -5,6 +5,6 @@ namespace Bralera.DataProvider.AmpliDbServer.Context.Initializers.Views
         /// <summary>
         /// This view covers only identity and audit columns of Patients.
         /// </summary>
-        internal override string InitializerSchema => "USE obdevex;CREATE VIEW PatientIdentifierView AS SELECT Guid,PatientIdentifier,CreateDate,DeletionTimestamp,Id,IsDeleted,UpdateDate FROM Patients;";
+        internal override string InitializerSchema => "USE ObdeVex;CREATE VIEW PatientIdentifierView AS SELECT Guid,PatientIdentifier,CreateDate,DeletionTimestamp,Id,IsDeleted,UpdateDate FROM Patients;";
     }
 }

@@ -78,7 +78,8 @@ namespace Bralera.DataProvider.AmpliDbServer.Context.Interceptors.Extensions
 
                     if (!reference.IsLoaded)
                     {
-                        // Clears the entry's state before loading the reference.
+                        // Clears the entry's state before loading the reference; it is put back at
+                        // the end.
                         reference.EntityEntry.State = EntityState.Unchanged;
                         reference.Load();
 
@@ -92,7 +93,7 @@ namespace Bralera.DataProvider.AmpliDbServer.Context.Interceptors.Extensions
                 }
             }
 
-            if (entityState == EntityState.Deleted)
+            if (entry.State != entityState)
             {
                 entry.State = entityState;
             }
