@@ -43,6 +43,7 @@ namespace ObdeVex.AudiometryApp
     private const string ApplicationGuid = "37EFE4E2-53F7-4D6D-85E4-3AC38FF59DD1";
     private readonly string[] startupCommandLineArgs;
     private readonly ILogger logger;
+    private SingleGlobalInstance instMutex;
 
     public App(string[] args)
     {
@@ -116,8 +117,6 @@ namespace ObdeVex.AudiometryApp
 
     protected override void OnStartup(StartupEventArgs e)
     {
-      SingleGlobalInstance instMutex = null;
-
       // Only a launch whose first argument carries this marker goes through the run check; a plain
       // start skips straight to the single-instance lock.
       if ((e.Args.Length > 0) && (e.Args[0].Contains("message435dd43f-f155-40ae-9d2f-8822731f67b5-start-message")))
@@ -133,17 +132,17 @@ namespace ObdeVex.AudiometryApp
       // a notice and ends the process with exit code 0.
       instMutex = new SingleGlobalInstance(ApplicationGuid, Message, 1000);
 
-      // The finally releases the instance lock even if base startup throws, so a failed start does
-      // not block the next launch.
+      // The instance lock is held while the app runs and released at exit; the catch releases it
+      // when base startup throws, so a failed start does not block the next launch.
       try
       {
         // EXECUTION
         base.OnStartup(e);
       }
-      finally
+      catch
       {
-        // on every exit.
         instMutex?.Dispose();
+        throw;
       }
     }
 
@@ -225,6 +224,7 @@ namespace ObdeVex.AudiometryApp
 
     private void OnExitApplication(object sender, ExitEventArgs e)
     {
+      instMutex?.Dispose();
       PrismIocExtensions.GetContainer(this.Container).Dispose();
     }
 

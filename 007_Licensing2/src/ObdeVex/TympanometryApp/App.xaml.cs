@@ -44,6 +44,7 @@ namespace ObdeVex.TympanometryApp
         readonly string[] _cmdArgs;
 
         private readonly Bralera.Common.Logging.ILogger _logger;
+        private ObdeVex.Common.Tools.SingleGlobalInstance? _instance;
 
         public App(string[] args)
         {
@@ -183,10 +184,9 @@ namespace ObdeVex.TympanometryApp
             }
 
             const string applicationGuid = MutexGuid;
-            using (var _ = new ObdeVex.Common.Tools.SingleGlobalInstance(applicationGuid, OtherInstanceOpened, 1000))
-            {
-                base.OnStartup(e);
-            }
+            // Held while the app runs; released at exit.
+            _instance = new ObdeVex.Common.Tools.SingleGlobalInstance(applicationGuid, OtherInstanceOpened, 1000);
+            base.OnStartup(e);
         }
 
 
@@ -210,6 +210,7 @@ namespace ObdeVex.TympanometryApp
 
         private void OnApplicationExit(object sender, ExitEventArgs e)
         {
+            _instance?.Dispose();
             PrismIocExtensions.GetContainer(Container).Dispose();
         }
 
