@@ -10,6 +10,7 @@ internal class Program
     {
         var builder = CreateWebApplicationBuilder(args);
         builder.Host.UseWindowsService();
+        var serverCertificatePassword = builder.Configuration["ServerCertificatePassword"];
 
         builder.WebHost.ConfigureKestrel(opt =>
         {
@@ -17,7 +18,7 @@ internal class Program
             // server is configured, and only if the process has administrator rights.
             CertificateProviderConfiguration.EnsureRootCaCertificateExistsInTrustedRoot();
 
-            var serverCertificate = CertificateProviderConfiguration.GetCertificate("ObdeVex.API.obdeVex.pfx", builder.Configuration["ServerCertificatePassword"]);
+            var serverCertificate = CertificateProviderConfiguration.GetCertificate("ObdeVex.API.obdeVex.pfx", serverCertificatePassword);
 
             opt.ConfigureHttpsDefaults(options =>
             {
@@ -36,7 +37,7 @@ internal class Program
         builder.Services.Configure<Microsoft.AspNetCore.Routing.RouteOptions>(options => options.LowercaseUrls = true);
         builder.Services.ConfigureApiVersioning();
         builder.Services.ConfigureSwagger();
-        builder.Services.ConfigureCertificateProvider(builder.Configuration["ServerCertificatePassword"]);
+        builder.Services.ConfigureCertificateProvider(serverCertificatePassword);
         builder.Services.ConfigureAuth();
         builder.Services.AddAndConfigureDbContext(builder.Configuration?.GetConnectionString("DbConnectionString"));
 

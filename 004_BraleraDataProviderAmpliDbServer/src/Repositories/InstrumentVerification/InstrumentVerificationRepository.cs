@@ -35,14 +35,14 @@ namespace Bralera.DataProvider.AmpliDbServer.Repositories.InstrumentVerification
 
             // IgnoreQueryFilters drops every global filter on this query, not only the soft-delete
             // one.
-            if (searchCriteria?.IncludeDeletedEntities == true)
+            var includeDeleted = searchCriteria?.IncludeDeletedEntities == true;
+            if (includeDeleted)
             {
                 data = data.IgnoreQueryFilters();
             }
             
             // Without a predicate, only rows whose IsDeleted is false are returned, unless deleted
             // rows are asked for.
-            var includeDeleted = searchCriteria?.IncludeDeletedEntities == true;
             if (searchCriteria?.Predicate == null)
             {
                 return data.Where(instrumentVerification => includeDeleted || instrumentVerification.IsDeleted == false).ToArray();
