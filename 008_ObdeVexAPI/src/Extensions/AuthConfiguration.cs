@@ -8,7 +8,7 @@ namespace ObdeVex.API.Extensions
 {
     internal static class AuthConfiguration
     {
-        private const string invalidCerificate = @"Invalid certificate during authentication.";
+        private const string invalidCertificate = @"Invalid certificate during authentication.";
         internal static void ConfigureAuth(this IServiceCollection services)
         {
             // Registered as singletons so the filters can be applied through ServiceFilter.
@@ -36,7 +36,7 @@ namespace ObdeVex.API.Extensions
                         }
                         else
                         {
-                            context.Fail(invalidCerificate);
+                            context.Fail(invalidCertificate);
                         }
 
                         return Task.CompletedTask;
