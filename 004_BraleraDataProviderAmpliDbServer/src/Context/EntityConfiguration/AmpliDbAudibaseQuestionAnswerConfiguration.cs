@@ -13,7 +13,7 @@ internal class AmpliDbAudibaseQuestionAnswerConfiguration : BaseConfiguration<Am
         // Deleting a session also deletes its question answers.
         modelBuilder.ToTable("QuestionsAnswers")
             .HasOne(ampliDbAudibaseQuestionAnswer => ampliDbAudibaseQuestionAnswer.Session)
-            .WithMany(ampliDbAudibaseQuestionAnswer => ampliDbAudibaseQuestionAnswer.QuestionsAnswers)
+            .WithMany(ampliDbSession => ampliDbSession.QuestionsAnswers)
             .HasForeignKey(ampliDbAudibaseQuestionAnswer => ampliDbAudibaseQuestionAnswer.SessionGuid)
             .OnDelete(DeleteBehavior.Cascade);
     }

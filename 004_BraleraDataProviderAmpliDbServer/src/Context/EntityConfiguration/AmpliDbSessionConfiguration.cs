@@ -18,7 +18,7 @@ internal class AmpliDbSessionConfiguration : BaseConfiguration<AmpliDbSession>
         modelBuilder.ToTable("Sessions").Ignore(ampliDbSession => ampliDbSession.Image)
             .Ignore(ampliDbSession => ampliDbSession.ModuleId)
             .Ignore(ampliDbSession => ampliDbSession.Examiner)
-            .Ignore(amplidbSession => amplidbSession.Tests);
+            .Ignore(ampliDbSession => ampliDbSession.Tests);
         
         // ExaminerGuid may be null; deleting the examiner clears it and keeps that examiner's
         // sessions.
