@@ -19,13 +19,13 @@ namespace ObdeVex.API.Extensions
             services.AddSingleton<ICertificateValidationService, CertificateValidationService>();
         }
 
-        internal static X509Certificate2 GetCertificate(string certificatePath, string? certificatePassword)
+        internal static X509Certificate2 GetCertificate(string resourceName, string? certificatePassword)
         {
             Assembly assembly = Assembly.GetExecutingAssembly();
 
             // When the resource name is not found, the stream is null, an empty byte array is
             // passed on, and the X509Certificate2 constructor throws.
-            using (Stream stream = assembly.GetManifestResourceStream(certificatePath))
+            using (Stream stream = assembly.GetManifestResourceStream(resourceName))
             {
                 using (MemoryStream memoryStream = new MemoryStream())
                 {
