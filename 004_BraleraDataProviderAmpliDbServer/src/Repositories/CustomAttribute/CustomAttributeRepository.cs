@@ -18,11 +18,7 @@ namespace Bralera.DataProvider.AmpliDbServer.Repositories.CustomAttribute;
             this.dbContext = dbContext;
         }
 
-        /// <summary>
-        /// The parameter may be null despite its type; every access goes through the
-        /// null-conditional operator.
-        /// </summary>
-        public override AmpliDbPatientCustomAttribute[] Get(SearchCriteria<AmpliDbPatientCustomAttribute> searchCriteria = default)
+        public override AmpliDbPatientCustomAttribute[] Get(SearchCriteria<AmpliDbPatientCustomAttribute>? searchCriteria = default)
         {
             var queriable = dbContext.Set<AmpliDbPatientCustomAttribute>().AsQueryable();
             
