@@ -31,8 +31,7 @@ namespace ObdeVex.API.Extensions
                 {
                     stream?.CopyTo(memoryStream);
 
-                    var serverCertBytes = memoryStream.ToArray();
-                    return new X509Certificate2(serverCertBytes, certificatePassword);
+                    return new X509Certificate2(memoryStream.ToArray(), certificatePassword);
                 }
             }
         }
