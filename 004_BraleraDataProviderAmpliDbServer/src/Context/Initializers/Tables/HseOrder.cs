@@ -60,7 +60,7 @@ namespace Bralera.DataProvider.AmpliDbServer.Context.Initializers.Tables
                         }
                     }
                 }
-            };
+            }
 
             return hseValuesOrderSequence;
         }
