@@ -25,7 +25,7 @@ namespace ObdeVex.API.Extensions
 
             // When the resource name is not found, the stream is null, an empty byte array is
             // passed on, and the X509Certificate2 constructor throws.
-            using (Stream stream = assembly.GetManifestResourceStream(resourceName))
+            using (Stream? stream = assembly.GetManifestResourceStream(resourceName))
             {
                 using (MemoryStream memoryStream = new MemoryStream())
                 {
