@@ -39,7 +39,7 @@ internal class Program
         builder.Services.ConfigureSwagger();
         builder.Services.ConfigureCertificateProvider(serverCertificatePassword);
         builder.Services.ConfigureAuth();
-        builder.Services.AddAndConfigureDbContext(builder.Configuration?.GetConnectionString("DbConnectionString"));
+        builder.Services.AddAndConfigureDbContext(builder.Configuration.GetConnectionString("DbConnectionString"));
 
         var app = builder.Build();
 
@@ -67,10 +67,9 @@ internal class Program
     {
         try
         {
-            var exePath = AppContext.BaseDirectory;
             var options = new WebApplicationOptions
             {
-                ContentRootPath = exePath,
+                ContentRootPath = AppContext.BaseDirectory,
                 Args = args,
                 ApplicationName = Process.GetCurrentProcess().ProcessName,
             };
