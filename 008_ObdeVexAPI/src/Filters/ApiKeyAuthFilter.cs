@@ -19,7 +19,7 @@ namespace ObdeVex.API.Filters
         /// </summary>
         public void OnAuthorization(AuthorizationFilterContext context)
         {
-            var headerAuthKey = (string)context.HttpContext.Request.Headers["ObdeVex-X-API-Key"]!;
+            var headerAuthKey = (string?)context.HttpContext.Request.Headers["ObdeVex-X-API-Key"];
 
             // Exact, case-sensitive comparison against the key of the ApiKey setting.
             if (headerAuthKey != configuration.GetRequiredSection("ApiKey").Value)
