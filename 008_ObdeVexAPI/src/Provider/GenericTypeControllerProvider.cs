@@ -31,7 +31,7 @@ namespace ObdeVex.API.Provider
                 foreach (var generator in generatorsWithAnnotations)
                 {
                     var exists = generator.GetCustomAttributes<GenerateControllersAutomatically>()
-                        .Select(attributes => attributes.ModelVersion)
+                        .Select(attribute => attribute.ModelVersion)
                         .Any(version => version == modelVersion);
 
                     if (exists)
