@@ -13,7 +13,7 @@ namespace Licensing
 {
   internal partial class LicenseStore
   {
-    private static Nf5o4qHwleplGe0qwJ.LicensedComponent licensedComponent;
+    private static LicenseComponents.LicensedComponent licensedComponent;
     internal static bool LicenseChecked;
     internal static bool LicenseValid;
     internal static object SecondaryTimer;
@@ -211,9 +211,9 @@ namespace Licensing
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public static Nf5o4qHwleplGe0qwJ.LicensedComponent GetLicensedComponent()
+    public static LicenseComponents.LicensedComponent GetLicensedComponent()
     {
-      Nf5o4qHwleplGe0qwJ.LicensedComponent result;
+      LicenseComponents.LicensedComponent result;
       lock (LicenseKeyProvider.SyncLock)
       {
         // The key check runs only while neither flag is set. Once either flag is true, the cached
@@ -323,7 +323,7 @@ namespace Licensing
       NoOpHooks.Reset();
       // A component exists from the start, so GetLicensedComponent never returns null even before
       // any check has run.
-      licensedComponent = new Nf5o4qHwleplGe0qwJ.LicensedComponent();
+      licensedComponent = new LicenseComponents.LicensedComponent();
       LicenseChecked = false;
       LicenseValid = false;
       SecondaryTimer = null;

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 
-internal class Nf5o4qHwleplGe0qwJ
+internal class LicenseComponents
 {
 	/// <summary>
 	/// The licence component that LicenseStore hands out: its activation status, where its
