@@ -100,7 +100,7 @@ namespace LicenseValidation
             stateD = (stateD ^ (stateD >> 19)) ^ (t ^ (t >> 8));
             // Masked to 31 bits. Int32.MaxValue is rejected and redrawn, so results lie in
             // 0..Int32.MaxValue-1, and each redraw advances the state again.
-            uint value = (uint)(stateD & System.Int32.MaxValue);
+            uint value = stateD & System.Int32.MaxValue;
             if (value == System.Int32.MaxValue)
             {
                 return NextInt();
@@ -122,8 +122,7 @@ namespace LicenseValidation
             stateA = stateB;
             stateB = stateC;
             stateC = stateD;
-            int result = (int)(ScaleToUnit * (System.Int32.MaxValue & (int)(stateD = stateD ^ (stateD >> 19) ^ (t ^ (t >> 8)))) * maxValue);
-            return result;
+            return (int)(ScaleToUnit * (System.Int32.MaxValue & (int)(stateD = stateD ^ (stateD >> 19) ^ (t ^ (t >> 8)))) * maxValue);
         }
 
         [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -194,7 +193,7 @@ namespace LicenseValidation
             int limit = buffer.Length - 3;
             while (index < limit)
             {
-                t = (uint)(x ^ (x << 11));
+                t = x ^ (x << 11);
                 x = y; y = z; z = w;
                 w ^= (w >> 19) ^ (t ^ (t >> 8));
                 buffer[index++] = (byte)w;
@@ -205,7 +204,7 @@ namespace LicenseValidation
 
             if (index < buffer.Length)
             {
-                t = (uint)(x ^ (x << 11));
+                t = x ^ (x << 11);
                 x = y; y = z; z = w;
                 w ^= (w >> 19) ^ (t ^ (t >> 8));
                 buffer[index++] = (byte)w;
