@@ -97,9 +97,9 @@ namespace Licensing2
         internal void Reseed(int seed)
         {
             SeedA = (uint)seed;
-            SeedB = 842502087u;
-            SeedC = 3579807591u;
-            SeedD = 273326509u;
+            SeedB = InitialSeedB;
+            SeedC = InitialSeedC;
+            SeedD = InitialSeedD;
         }
 
         /// <summary>
@@ -281,7 +281,7 @@ namespace Licensing2
                 SeedB = SeedC;
                 SeedC = SeedD;
                 SeedE = (SeedD = (SeedD ^ (SeedD >> 19)) ^ (num ^ (num >> 8)));
-                bitMask = 2147483648u;
+                bitMask = FlagSignBit;
                 return (SeedE & bitMask) == 0;
             }
 

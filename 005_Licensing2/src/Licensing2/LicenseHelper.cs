@@ -17,11 +17,11 @@ namespace Licensing2
 
 		private const double ScaleFactorHigh = 2.3283064365386963E-10;
 
-		private const uint MaskA = 842502087u;
+		private const uint InitialSeedB = 842502087u;
 
-		private const uint MaskB = 3579807591u;
+		private const uint InitialSeedC = 3579807591u;
 
-		private const uint MaskC = 273326509u;
+		private const uint InitialSeedD = 273326509u;
 
 		private const uint FlagBit30 = 1073741824u;
 
@@ -244,7 +244,7 @@ namespace Licensing2
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static int GetValidationKey()
 		{
-			return 1718264361;
+			return ValidationKey;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -319,7 +319,7 @@ namespace Licensing2
 			{
 				flag = false;
 			}
-			if (GetValidationKey() != 1718264361 && flag)
+			if (GetValidationKey() != ValidationKey && flag)
 			{
 				BackgroundWorker backgroundWorker = new BackgroundWorker();
 				backgroundWorker.DoWork += OnValidateWork;
