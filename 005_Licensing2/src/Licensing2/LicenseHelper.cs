@@ -248,16 +248,16 @@ namespace Licensing2
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private void OnValidateWork(object e, DoWorkEventArgs r)
+		private void OnValidateWork(object sender, DoWorkEventArgs e)
 		{
 			// The order of this array must match the one GetLicense builds: context, type,
-			// channel, then the bool. The casts fail if a slot moves or the last slot is not a
+			// instance, then the bool. The casts fail if a slot moves or the last slot is not a
 			// bool.
-			object[] array = (object[])r.Argument;
+			object[] array = (object[])e.Argument;
 			LicenseContext licenseContext = array[0] as LicenseContext;
 			Type type = array[1] as Type;
-			object channel_or_tcp_client = array[2];
-			bool flag = (bool)array[3];
+			object instance = array[2];
+			bool allowExceptions = (bool)array[3];
 			bool lockTaken = false;
 			object obj = default(object);
 			try
@@ -265,9 +265,9 @@ namespace Licensing2
 				// Enter with ref lockTaken so the finally block releases SyncLock only when it was
 				// actually acquired.
 				Monitor.Enter(obj = SyncLock, ref lockTaken);
-				// The result goes back through r.Result to the completion handler. The check runs
+				// The result goes back through e.Result to the completion handler. The check runs
 				// under the same SyncLock that ValidateAtStartup uses, so the two never overlap.
-				r.Result = CheckLicense(licenseContext, type, channel_or_tcp_client, flag, false, false, false, "", "", null, false, false, false);
+				e.Result = CheckLicense(licenseContext, type, instance, allowExceptions, false, false, false, "", "", null, false, false, false);
 			}
 			finally
 			{
@@ -279,7 +279,7 @@ namespace Licensing2
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private void OnValidateCompleted(object e, RunWorkerCompletedEventArgs r)
+		private void OnValidateCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
 			bool lockTaken = false;
 			object obj = default(object);
@@ -300,7 +300,7 @@ namespace Licensing2
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public override License GetLicense(LicenseContext context, Type type, object channel_or_tcp_client, bool allowDitherToUnverifiedMode)
+		public override License GetLicense(LicenseContext context, Type type, object instance, bool allowExceptions)
 		{
 			// The request is recorded before any early return, so re-entrant and design-time calls
 			// are counted too.
@@ -325,12 +325,12 @@ namespace Licensing2
 				backgroundWorker.DoWork += OnValidateWork;
 				backgroundWorker.RunWorkerCompleted += OnValidateCompleted;
 				// These four values are unpacked by index in OnValidateWork.
-				backgroundWorker.RunWorkerAsync(new object[4] { context, type, channel_or_tcp_client, allowDitherToUnverifiedMode });
+				backgroundWorker.RunWorkerAsync(new object[4] { context, type, instance, allowExceptions });
 				return new PendingLicense(this, "");
 			}
 			// The synchronous path clears IsValidating only after CheckLicense returns, so later
 			// requests can start a new check.
-			License result = CheckLicense(context, type, channel_or_tcp_client, allowDitherToUnverifiedMode, false, false, false, "", "", null, false, false, false);
+			License result = CheckLicense(context, type, instance, allowExceptions, false, false, false, "", "", null, false, false, false);
 			IsValidating = false;
 			LicenseRuntime.Diagnostics2.Complete();
 			return result;
