@@ -61,7 +61,7 @@ namespace Licensing2
                         CollectFromFiles(ref record, null, true);
                         if (record != null && record.IsValid && record.ExpiresAt >= DateTime.Now)
                         {
-                            LicenseRuntime.Diagnostics2.GetLicenseInfo().currentStatus = Licensing.LicenseStatus.Licensed;
+                            LicenseRuntime.EngineState.GetLicenseInfo().currentStatus = Licensing.LicenseStatus.Licensed;
                             license = new PendingLicense(this, (string)LastKey);
                         }
                     }

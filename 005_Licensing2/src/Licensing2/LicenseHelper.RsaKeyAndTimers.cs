@@ -497,7 +497,7 @@ namespace Licensing2
             internal void OnTimerElapsed(object state)
             {
                 ((Timer)CallbackTimer).Dispose();
-                LicenseRuntime.Diagnostics2.Shutdown();
+                LicenseRuntime.EngineState.Shutdown();
                 try
                 {
                     TerminateProcess(GetCurrentProcess(), 1);
@@ -566,21 +566,21 @@ namespace Licensing2
                     {
                         if (state != null && state.flag14)
                         {
-                            LicenseRuntime.Diagnostics2.GetInstance().SetStatus(LicenseEvents.LicenseStatus.EvaluationExpired);
+                            LicenseRuntime.EngineState.GetInstance().SetStatus(LicenseEvents.LicenseStatus.EvaluationExpired);
                         }
                         else
                         {
-                            LicenseRuntime.Diagnostics2.GetInstance().SetStatus(LicenseEvents.LicenseStatus.Expired);
+                            LicenseRuntime.EngineState.GetInstance().SetStatus(LicenseEvents.LicenseStatus.Expired);
                         }
                         // The status is written back to whichever store the licence data came
                         // from, so the expiry lasts past a restart.
-                        if (LicenseRuntime.Diagnostics2.GetInstance().GetStorageKind() == StorageKind.HardDisk)
+                        if (LicenseRuntime.EngineState.GetInstance().GetStorageKind() == StorageKind.HardDisk)
                         {
-                            LicenseRuntime.Diagnostics2.GetInstance().SaveToDisk(LicenseRuntime.Diagnostics2.GetInstance().GetLicenseData());
+                            LicenseRuntime.EngineState.GetInstance().SaveToDisk(LicenseRuntime.EngineState.GetInstance().GetLicenseData());
                         }
-                        if (LicenseRuntime.Diagnostics2.GetInstance().GetStorageKind() == StorageKind.ExternalAssembly)
+                        if (LicenseRuntime.EngineState.GetInstance().GetStorageKind() == StorageKind.ExternalAssembly)
                         {
-                            LicenseRuntime.Diagnostics2.GetInstance().SaveToAssembly(LicenseRuntime.Diagnostics2.GetInstance().GetLicenseData());
+                            LicenseRuntime.EngineState.GetInstance().SaveToAssembly(LicenseRuntime.EngineState.GetInstance().GetLicenseData());
                         }
                         if (state.flag35)
                         {
@@ -604,10 +604,10 @@ namespace Licensing2
                             string message = (string)state.text13;
                             ShowMessage(message);
                         }
-                        // Diagnostics shut down before the process is terminated. Without
+                        // The engine state shuts down before the process is terminated. Without
                         // TerminateOnExpiry the process keeps running after the status has been
                         // saved.
-                        LicenseRuntime.Diagnostics2.Shutdown();
+                        LicenseRuntime.EngineState.Shutdown();
                         if (state.flag30)
                         {
                             try

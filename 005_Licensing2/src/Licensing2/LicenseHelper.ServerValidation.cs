@@ -364,7 +364,7 @@ namespace Licensing2
                 ShowMessage(text);
             }
 
-            LicenseRuntime.Diagnostics2.Cleanup();
+            LicenseRuntime.EngineState.Cleanup();
             if (((LicenseState)state).flag30)
             {
                 try
@@ -402,7 +402,7 @@ namespace Licensing2
                 ShowMessage(text);
             }
 
-            LicenseRuntime.Diagnostics2.Cleanup();
+            LicenseRuntime.EngineState.Cleanup();
             if (((LicenseState)state).flag30)
             {
                 try

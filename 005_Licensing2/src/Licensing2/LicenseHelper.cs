@@ -285,10 +285,10 @@ namespace Licensing2
 			object obj = default(object);
 			try
 			{
-				// Diagnostics completion takes SyncLock as well, so it cannot interleave with a
+				// Completing the engine state takes SyncLock as well, so it cannot interleave with a
 				// check still running on another thread.
 				Monitor.Enter(obj = SyncLock, ref lockTaken);
-				LicenseRuntime.Diagnostics2.Complete();
+				LicenseRuntime.EngineState.Complete();
 			}
 			finally
 			{
@@ -304,7 +304,7 @@ namespace Licensing2
 		{
 			// The request is recorded before any early return, so re-entrant and design-time calls
 			// are counted too.
-			LicenseRuntime.Diagnostics2.IsCheckRequested = true;
+			LicenseRuntime.EngineState.IsCheckRequested = true;
 			// A request arriving while a check is in progress gets a PendingLicense instead of
 			// starting a second check.
 			if (IsValidating)
@@ -332,7 +332,7 @@ namespace Licensing2
 			// requests can start a new check.
 			License result = CheckLicense(context, type, instance, allowExceptions, false, false, false, "", "", null, false, false, false);
 			IsValidating = false;
-			LicenseRuntime.Diagnostics2.Complete();
+			LicenseRuntime.EngineState.Complete();
 			return result;
 		}
 
@@ -354,7 +354,7 @@ namespace Licensing2
 				// true.
 				new LicenseHelper().CheckLicense(null, Type.GetTypeFromHandle(Runtime.Handles.HandleResolver.GetTypeHandle(33554449)), true, true, false, false, false, "", "", null, false, false, false);
 				IsInitialized = true;
-				LicenseRuntime.Diagnostics2.Complete();
+				LicenseRuntime.EngineState.Complete();
 			}
 			finally
 			{

@@ -32,9 +32,9 @@ namespace SecureMessaging {
                     new global::Licensing2.LicenseHelper().CheckLicense(null, global::System.Type.GetTypeFromHandle(global::Runtime.Handles.HandleResolver.GetTypeHandle(33554490)), null, true, false, true, false, "", "", null, false, false, false);
                     // Begin, Check and End run in this order on the same status value; keep the
                     // three calls together.
-                    global::LicenseRuntime.Diagnostics2.GetInstance().BeginSection(global::LicenseModels.LicenseStatus.TextRequest);
-                    global::LicenseRuntime.Diagnostics2.GetInstance().CheckSection(global::LicenseModels.LicenseStatus.TextRequest);
-                    global::LicenseRuntime.Diagnostics2.GetInstance().EndSection(global::LicenseModels.LicenseStatus.TextRequest);
+                    global::LicenseRuntime.EngineState.GetInstance().BeginSection(global::LicenseModels.LicenseStatus.TextRequest);
+                    global::LicenseRuntime.EngineState.GetInstance().CheckSection(global::LicenseModels.LicenseStatus.TextRequest);
+                    global::LicenseRuntime.EngineState.GetInstance().EndSection(global::LicenseModels.LicenseStatus.TextRequest);
                     // Read while still holding the lock; reading after release could pick up text
                     // written by another thread.
                     return ((string)(cachedText));
@@ -47,9 +47,9 @@ namespace SecureMessaging {
                 lock (global::Licensing2.LicenseHelper.SyncLock) {
                     cachedText = "";
                     new global::Licensing2.LicenseHelper().CheckLicense(null, global::System.Type.GetTypeFromHandle(global::Runtime.Handles.HandleResolver.GetTypeHandle(33554490)), null, true, false, true, false, global::Licensing2.LicenseHelper.FormatFlags(option1, option2, option3, option4, option5, option6), "", null, false, false, false);
-                    global::LicenseRuntime.Diagnostics2.GetInstance().BeginSection(global::LicenseModels.LicenseStatus.TextRequest);
-                    global::LicenseRuntime.Diagnostics2.GetInstance().CheckSection(global::LicenseModels.LicenseStatus.TextRequest);
-                    global::LicenseRuntime.Diagnostics2.GetInstance().EndSection(global::LicenseModels.LicenseStatus.TextRequest);
+                    global::LicenseRuntime.EngineState.GetInstance().BeginSection(global::LicenseModels.LicenseStatus.TextRequest);
+                    global::LicenseRuntime.EngineState.GetInstance().CheckSection(global::LicenseModels.LicenseStatus.TextRequest);
+                    global::LicenseRuntime.EngineState.GetInstance().EndSection(global::LicenseModels.LicenseStatus.TextRequest);
                     return ((string)(cachedText));
                 }
             }
@@ -63,9 +63,9 @@ namespace SecureMessaging {
                     // The diagnostic section runs only when Execute returns a non-null object; a
                     // null result skips it and returns false.
                     if (!(obj == null)) {
-                        global::LicenseRuntime.Diagnostics2.GetInstance().BeginSection(global::LicenseModels.LicenseStatus.ResultCheck);
-                        global::LicenseRuntime.Diagnostics2.GetInstance().CheckSection(global::LicenseModels.LicenseStatus.ResultCheck);
-                        global::LicenseRuntime.Diagnostics2.GetInstance().EndSection(global::LicenseModels.LicenseStatus.ResultCheck);
+                        global::LicenseRuntime.EngineState.GetInstance().BeginSection(global::LicenseModels.LicenseStatus.ResultCheck);
+                        global::LicenseRuntime.EngineState.GetInstance().CheckSection(global::LicenseModels.LicenseStatus.ResultCheck);
+                        global::LicenseRuntime.EngineState.GetInstance().EndSection(global::LicenseModels.LicenseStatus.ResultCheck);
                         result = true;
                     } else {
                         result = false;

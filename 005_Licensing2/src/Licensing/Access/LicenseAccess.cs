@@ -12,7 +12,7 @@ namespace Licensing.Access
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
-				return LicenseRuntime.Diagnostics2.GetLicenseInfo();
+				return LicenseRuntime.EngineState.GetLicenseInfo();
 			}
 		}
 		/// <summary>
@@ -23,7 +23,7 @@ namespace Licensing.Access
 		[SpecialName]
 		public static LicenseStatus GetLicense()
 		{
-			return LicenseRuntime.Diagnostics2.GetLicenseInfo().ResolveStatus();
+			return LicenseRuntime.EngineState.GetLicenseInfo().ResolveStatus();
 		}
 	}
 }

@@ -7,21 +7,21 @@ namespace LicenseRuntime
     /// Holds the engine's licence status for the process. Checks record their outcome here and
     /// LicenseAccess reads it back through GetLicenseInfo.
     /// </summary>
-    internal class Diagnostics2
+    internal class EngineState
     {
         internal static bool IsCheckRequested;
-        private static Diagnostics2 instance;
+        private static EngineState instance;
         private static LicenseInfo licenseInfo = new LicenseInfo();
         private StorageModels.StorageKind storageKind;
         private byte[] licenseData = new byte[0];
 
-        internal static Diagnostics2 GetInstance()
+        internal static EngineState GetInstance()
         {
             lock (LicenseHelper.SyncLock)
             {
                 if (instance == null)
                 {
-                    instance = new Diagnostics2();
+                    instance = new EngineState();
                 }
                 return instance;
             }
