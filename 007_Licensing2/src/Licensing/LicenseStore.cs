@@ -253,13 +253,13 @@ namespace Licensing
       string hash = LicenseKeyProvider.ComputeHashHex(Checks.iAUn48U4J(47508));
       try
       {
-        string licensePath = LicenseKeyProvider.r7RWXFoswN(hash);
-        LicenseKeyProvider.S0rL7ulbW4(licensePath, licenseData);
+        string licensePath = LicenseKeyProvider.BuildLicensePath(hash);
+        LicenseKeyProvider.WriteLicenseFile(licensePath, licenseData);
         // The second file is written only when a key is given. Its line 1 holds the key and line 2
         // holds a Base64 string derived from the licence bytes.
         if (key != null)
         {
-          string keyPath = LicenseKeyProvider.FormatLicenseWarning(hash);
+          string keyPath = LicenseKeyProvider.BuildKeyPath(hash);
           string[] lines = new string[2];
           lines[0] = (string) key;
           lines[1] = Convert.ToBase64String(Checks.YFQGhp0xp(licenseData));
@@ -273,7 +273,7 @@ namespace Licensing
         try
         {
           string tempPath = LicenseKeyProvider.BuildTempPath(hash);
-          LicenseKeyProvider.S0rL7ulbW4(tempPath, licenseData);
+          LicenseKeyProvider.WriteLicenseFile(tempPath, licenseData);
         }
         catch
         {

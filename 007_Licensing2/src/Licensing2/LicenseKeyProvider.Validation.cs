@@ -147,7 +147,7 @@ namespace Licensing2
 		/// Writes the licence bytes to the path; FileMode.Create truncates an existing file.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static void S0rL7ulbW4(object path, object data)
+		internal static void WriteLicenseFile(object path, object data)
 		{
 			using (FileStream stream = new FileStream((string)path, FileMode.Create, FileAccess.Write, FileShare.Read))
 			{

@@ -309,7 +309,7 @@ namespace Licensing2
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static string r7RWXFoswN(object e)
+		internal static string BuildLicensePath(object e)
 		{
 			// The current LicenseManager context decides the key, so design time and run time may
 			// give different names.
@@ -318,7 +318,7 @@ namespace Licensing2
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static string FormatLicenseWarning(object e)
+		internal static string BuildKeyPath(object e)
 		{
 			string text = LicenseKeyProvider.GetContextKey(LicenseManager.CurrentContext);
 			return string.Format(Environment2.Checks.DecryptString(47206), text, string.Concat(Type.GetTypeFromHandle(HandleResolver.GetTypeHandle(33554442)).Assembly.GetName().Name, Environment2.Checks.DecryptString(47200), (string)e));
