@@ -450,7 +450,7 @@ namespace Licensing2
             }
 
             [MethodImplAttribute(MethodImplOptions.NoInlining)]
-            internal static void PingAll()
+            internal static void StopAllPings()
             {
                 bool lockTaken = false;
 
@@ -477,7 +477,7 @@ namespace Licensing2
             }
 
             [MethodImplAttribute(MethodImplOptions.NoInlining)]
-            internal static void PingSession(object key)
+            internal static void StopSessionPing(object key)
             {
                 bool lockTaken = false;
 

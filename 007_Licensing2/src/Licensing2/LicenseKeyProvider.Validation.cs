@@ -176,7 +176,7 @@ namespace Licensing2
 			{
 				((HeartbeatSession)HeartbeatSession.currentHeartbeat).StopHeartbeat();
 			}
-			ServiceSession.PingAll();
+			ServiceSession.StopAllPings();
 			if (closeSessions)
 			{
 				ServiceSession.CloseAll();
