@@ -139,7 +139,7 @@ namespace Licensing2
                         {
                             // Repeats every 30000 ms (30 s), with retryCount as the first delay.
                             ExpiryTimerHandler.ExpiryTimer =
-                                   new Timer(new TimerCallback(new ExpiryTimerHandler().OnExpired), (object)null, retryCount, 30000);
+                                   new Timer(new TimerCallback(new ExpiryTimerHandler().OnExpired), null, retryCount, 30000);
                         }
 
                         try
@@ -236,13 +236,13 @@ namespace Licensing2
 
                     request[0] = 2;
 
-                    Array.Copy((Array)clientBytes, 0, (Array)request, 1, 8);
+                    Array.Copy(clientBytes, 0, request, 1, 8);
 
-                    Array.Copy((Array)challenge, 0, (Array)request, 9, 8);
+                    Array.Copy(challenge, 0, request, 9, 8);
 
-                    Array.Copy((Array)sessionId.ToByteArray(), 0, (Array)request, 17, 16);
+                    Array.Copy(sessionId.ToByteArray(), 0, request, 17, 16);
 
-                    Array.Copy((Array)sessionKey, 0, (Array)request, 33, ((Array)sessionKey).Length);
+                    Array.Copy((Array)sessionKey, 0, request, 33, ((Array)sessionKey).Length);
 
                     LicenseServiceClient client =
                           new LicenseServiceClient((string)serverUrl);
@@ -350,13 +350,13 @@ namespace Licensing2
                     // of the layout is the same as there.
                     request[0] = 1;
 
-                    Array.Copy((Array)clientBytes, 0, (Array)request, 1, 8);
+                    Array.Copy(clientBytes, 0, request, 1, 8);
 
-                    Array.Copy((Array)challenge, 0, (Array)request, 9, 8);
+                    Array.Copy(challenge, 0, request, 9, 8);
 
-                    Array.Copy((Array)sessionId.ToByteArray(), 0, (Array)request, 17, 16);
+                    Array.Copy(sessionId.ToByteArray(), 0, request, 17, 16);
 
-                    Array.Copy((Array)sessionKey, 0, (Array)request, 33, ((Array)sessionKey).Length);
+                    Array.Copy((Array)sessionKey, 0, request, 33, ((Array)sessionKey).Length);
 
                     LicenseServiceClient client =
                            new LicenseServiceClient((string)serverUrl);
@@ -819,13 +819,13 @@ namespace Licensing2
                             request[0] = 1;
                         }
 
-                        Array.Copy((Array)clientBytes, 0, (Array)request, 1, 8);
+                        Array.Copy(clientBytes, 0, request, 1, 8);
 
-                        Array.Copy((Array)challenge, 0, (Array)request, 9, 8);
+                        Array.Copy(challenge, 0, request, 9, 8);
 
-                        Array.Copy((Array)sessionId.ToByteArray(), 0, (Array)request, 17, 16);
+                        Array.Copy(sessionId.ToByteArray(), 0, request, 17, 16);
 
-                        Array.Copy((Array)sessionKey, 0, (Array)request, 33, ((Array)sessionKey).Length);
+                        Array.Copy((Array)sessionKey, 0, request, 33, ((Array)sessionKey).Length);
 
                         byte[] response = ((IByteTransform)channel).TransformBytes(request);
 
