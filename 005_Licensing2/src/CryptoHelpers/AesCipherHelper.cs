@@ -1,7 +1,7 @@
 namespace CryptoHelpers {
     /// <summary>
-    /// Byte helpers: licence checks through LicenseHelper.Execute, plus AES-CBC encrypt and decrypt
-    /// keyed by LicenseHelper.KeyMaterial with KeyBlockA as the IV.
+    /// Byte helpers: licence checks through LicenseHelper.CheckLicense, plus AES-CBC encrypt and
+    /// decrypt keyed by LicenseHelper.KeyMaterial with KeyBlockA as the IV.
     /// </summary>
     internal class AesCipherHelper {
         internal static object cachedOutput;
@@ -24,7 +24,7 @@ namespace CryptoHelpers {
         public static byte[] GetCachedBytes(object data) {
             unchecked {
                 // Cleared before the lock is taken, so a concurrent call can reset the field while
-                // another thread is still inside Execute.
+                // another thread is still inside CheckLicense.
                 cachedOutput = new byte[0];
                 lock (global::Licensing2.LicenseHelper.SyncLock) {
                     new global::Licensing2.LicenseHelper().CheckLicense(null, global::System.Type.GetTypeFromHandle(global::Runtime.Handles.HandleResolver.GetTypeHandle(33554490)), null, true, false, false, false, "", "", ((byte[])(data)), false, false, true);

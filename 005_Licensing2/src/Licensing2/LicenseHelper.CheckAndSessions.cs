@@ -17,10 +17,10 @@ namespace Licensing2
         private static bool shutdownRequested;
 
         /// <summary>
-        /// The core check behind GetLicense, ValidateAtStartup and the Execute requests. Each
-        /// request switch picks one job: textRequest fills MessageGate.cachedText, keyRequest
-        /// checks key against this machine, verifyRequest checks the signature on data and
-        /// bytesRequest fills AesCipherHelper.cachedOutput. With none set it checks the stored
+        /// The core check behind GetLicense, ValidateAtStartup and the MessageGate and
+        /// AesCipherHelper requests. Each request switch picks one job: textRequest fills
+        /// MessageGate.cachedText, keyRequest checks key against this machine, verifyRequest
+        /// checks the signature on data and bytesRequest fills AesCipherHelper.cachedOutput. With none set it checks the stored
         /// licence record. Nothing here throws: a refusal returns null, and LicenseManager turns
         /// that into a LicenseException.
         /// </summary>

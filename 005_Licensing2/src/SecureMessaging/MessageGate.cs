@@ -1,8 +1,8 @@
 namespace SecureMessaging {
     /// <summary>
-    /// Static gate that routes text requests through LicenseHelper.Execute under the shared
-    /// SyncLock and shows warning or error notices; every public member returns or reports a result
-    /// rather than throwing.
+    /// Static gate that routes text requests through LicenseHelper.CheckLicense under the
+    /// shared SyncLock and shows warning or error notices; every public member returns or reports
+    /// a result rather than throwing.
     /// </summary>
     internal class MessageGate {
         internal static object cachedText;
@@ -26,8 +26,8 @@ namespace SecureMessaging {
                 // SyncLock serialises all callers because the result comes back through the static
                 // cachedText field, not through a return value.
                 lock (global::Licensing2.LicenseHelper.SyncLock) {
-                    // Reset before Execute so a call that sets nothing returns an empty string
-                    // rather than the previous caller's text.
+                    // Reset before CheckLicense so a call that sets nothing returns an empty
+                    // string rather than the previous caller's text.
                     cachedText = "";
                     new global::Licensing2.LicenseHelper().CheckLicense(null, global::System.Type.GetTypeFromHandle(global::Runtime.Handles.HandleResolver.GetTypeHandle(33554490)), null, true, false, true, false, "", "", null, false, false, false);
                     // Begin, Check and End run in this order on the same status value; keep the
@@ -60,8 +60,8 @@ namespace SecureMessaging {
                 lock (global::Licensing2.LicenseHelper.SyncLock) {
                     bool result = default;
                     object obj = new global::Licensing2.LicenseHelper().CheckLicense(null, global::System.Type.GetTypeFromHandle(global::Runtime.Handles.HandleResolver.GetTypeHandle(33554490)), null, true, false, false, true, ((string)(key)), "", null, false, false, false);
-                    // The diagnostic section runs only when Execute returns a non-null object; a
-                    // null result skips it and returns false.
+                    // The diagnostic section runs only when CheckLicense returns a non-null
+                    // object; a null result skips it and returns false.
                     if (!(obj == null)) {
                         global::LicenseRuntime.EngineState.GetInstance().BeginSection(global::LicenseModels.LicenseStatus.ResultCheck);
                         global::LicenseRuntime.EngineState.GetInstance().CheckSection(global::LicenseModels.LicenseStatus.ResultCheck);
