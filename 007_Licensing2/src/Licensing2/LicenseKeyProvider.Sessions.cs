@@ -831,14 +831,12 @@ namespace Licensing2
 
                         if (response != null && response.Length >= 8)
                         {
-                            byte[] payload = response;
-
                             // Reply layout: an Int32 signature length, the signature, then the
                             // data. For example, a 156-byte reply with a 128-byte signature leaves
                             // 24 data bytes.
-                            if (LicenseState.IsLicenseValid(payload))
+                            if (LicenseState.IsLicenseValid(response))
                             {
-                                MemoryStream stream = new MemoryStream(payload);
+                                MemoryStream stream = new MemoryStream(response);
 
                                 BinaryReader reader = new BinaryReader(stream);
 

@@ -183,9 +183,8 @@ namespace ObdeVex.TympanometryApp
                 }
             }
 
-            const string applicationGuid = MutexGuid;
             // Held while the app runs; released at exit.
-            _instance = new ObdeVex.Common.Tools.SingleGlobalInstance(applicationGuid, OtherInstanceOpened, 1000);
+            _instance = new ObdeVex.Common.Tools.SingleGlobalInstance(MutexGuid, OtherInstanceOpened, 1000);
             base.OnStartup(e);
         }
 
