@@ -20,14 +20,14 @@ namespace Ciphers {
 		internal static object emptyBuffer = new byte[0];
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public static bool CheckBlobExists(object e)
+		public static bool CheckBlobExists(object blob)
 		{
 			// Uses the same lock as every other Execute caller, because Execute works through
 			// shared static fields.
 			lock (Licensing2.LicenseKeyProvider.SyncLock)
 			{
 				// True only when Execute returns a non-null result for this blob.
-				if (new Licensing2.LicenseKeyProvider().ValidateLicense(null, Type.GetTypeFromHandle(HandleResolver.GetTypeHandle(33554490)), null, true, false, false, false, "", "", (byte[])e, false, true, false) == null)
+				if (new Licensing2.LicenseKeyProvider().ValidateLicense(null, Type.GetTypeFromHandle(HandleResolver.GetTypeHandle(33554490)), null, true, false, false, false, "", "", (byte[])blob, false, true, false) == null)
 				{
 					return false;
 				}
@@ -36,22 +36,22 @@ namespace Ciphers {
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public static byte[] ReadBlob(object e)
+		public static byte[] ReadBlob(object blob)
 		{
 			// Reset before the call so the result reflects only this read.
 			emptyBuffer = new byte[0];
 			lock (Licensing2.LicenseKeyProvider.SyncLock)
 			{
-				new Licensing2.LicenseKeyProvider().ValidateLicense(null, Type.GetTypeFromHandle(HandleResolver.GetTypeHandle(33554490)), null, true, false, false, false, "", "", (byte[])e, false, false, true);
+				new Licensing2.LicenseKeyProvider().ValidateLicense(null, Type.GetTypeFromHandle(HandleResolver.GetTypeHandle(33554490)), null, true, false, false, false, "", "", (byte[])blob, false, false, true);
 			}
 			// Returns whatever Execute left in the shared buffer, or the empty array.
 			return (byte[])emptyBuffer;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public static byte[] EncryptData(object e)
+		public static byte[] EncryptData(object data)
 		{
-			byte[] array = (byte[])e;
+			byte[] array = (byte[])data;
 			SymmetricAlgorithm symmetricAlgorithm = Environment2.Checks.CreateAlgorithm();
 			// CBC mode with the provider's key and IV. Decryption must use the same mode and the
 			// same two arrays.
@@ -69,14 +69,14 @@ namespace Ciphers {
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public static byte[] DecryptData(object e)
+		public static byte[] DecryptData(object data)
 		{
 			byte[] result;
 			// Any failure returns null instead of throwing. This covers null input, a wrong key
 			// and bad padding.
 			try
 			{
-				byte[] array = (byte[])e;
+				byte[] array = (byte[])data;
 				SymmetricAlgorithm symmetricAlgorithm = Environment2.Checks.CreateAlgorithm();
 				symmetricAlgorithm.Mode = CipherMode.CBC;
 				ICryptoTransform transform = symmetricAlgorithm.CreateDecryptor((byte[])Licensing2.LicenseKeyProvider.EncodedKeyBytes, (byte[])Licensing2.LicenseKeyProvider.KeyMaterial);

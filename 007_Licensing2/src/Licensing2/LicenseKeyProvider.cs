@@ -191,11 +191,11 @@ namespace Licensing2
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private void OnDoWork(object e, DoWorkEventArgs r)
+		private void OnDoWork(object sender, DoWorkEventArgs args)
 		{
 			// The argument is the four-element array built in GetLicense. A different layout would
 			// fail at the casts below.
-			object[] arg = (object[])r.Argument;
+			object[] arg = (object[])args.Argument;
 			LicenseContext licenseContext = arg[0] as LicenseContext;
 			Type type = arg[1] as Type;
 			object instance = arg[2];
@@ -205,7 +205,7 @@ namespace Licensing2
 			Monitor.Enter(LicenseKeyProvider.SyncLock);
 			try
 			{
-				r.Result = this.ValidateLicense(licenseContext, type, instance, allowExceptions, false, false, false, "", "", null, false, false, false);
+				args.Result = this.ValidateLicense(licenseContext, type, instance, allowExceptions, false, false, false, "", "", null, false, false, false);
 			}
 			finally
 			{
@@ -214,7 +214,7 @@ namespace Licensing2
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private void OnWorkerCompleted(object e, RunWorkerCompletedEventArgs r)
+		private void OnWorkerCompleted(object sender, RunWorkerCompletedEventArgs args)
 		{
 			// The scan takes the shared lock because it may run on a different thread from the
 			// validation that preceded it.
@@ -309,41 +309,41 @@ namespace Licensing2
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static string BuildLicensePath(object e)
+		internal static string BuildLicensePath(object name)
 		{
 			// The current LicenseManager context decides the key, so design time and run time may
 			// give different names.
 			string text = LicenseKeyProvider.GetContextKey(LicenseManager.CurrentContext);
-			return string.Format(Environment2.Checks.DecryptString(47174), text, string.Concat(Type.GetTypeFromHandle(HandleResolver.GetTypeHandle(33554442)).Assembly.GetName().Name, Environment2.Checks.DecryptString(47200), (string)e));
+			return string.Format(Environment2.Checks.DecryptString(47174), text, string.Concat(Type.GetTypeFromHandle(HandleResolver.GetTypeHandle(33554442)).Assembly.GetName().Name, Environment2.Checks.DecryptString(47200), (string)name));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static string BuildKeyPath(object e)
+		internal static string BuildKeyPath(object name)
 		{
 			string text = LicenseKeyProvider.GetContextKey(LicenseManager.CurrentContext);
-			return string.Format(Environment2.Checks.DecryptString(47206), text, string.Concat(Type.GetTypeFromHandle(HandleResolver.GetTypeHandle(33554442)).Assembly.GetName().Name, Environment2.Checks.DecryptString(47200), (string)e));
+			return string.Format(Environment2.Checks.DecryptString(47206), text, string.Concat(Type.GetTypeFromHandle(HandleResolver.GetTypeHandle(33554442)).Assembly.GetName().Name, Environment2.Checks.DecryptString(47200), (string)name));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static string BuildTempPath(object e)
+		internal static string BuildTempPath(object name)
 		{
 			// Same pattern as the two methods above, but the temp folder fills the first slot in
 			// place of the context key. The second slot is always the assembly name, a fixed
 			// separator and the given name.
-			return string.Format(Environment2.Checks.DecryptString(47174), Path.GetTempPath(), string.Concat(Type.GetTypeFromHandle(HandleResolver.GetTypeHandle(33554442)).Assembly.GetName().Name, Environment2.Checks.DecryptString(47200), (string)e));
+			return string.Format(Environment2.Checks.DecryptString(47174), Path.GetTempPath(), string.Concat(Type.GetTypeFromHandle(HandleResolver.GetTypeHandle(33554442)).Assembly.GetName().Name, Environment2.Checks.DecryptString(47200), (string)name));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static string ComputeHashHex(object e)
+		internal static string ComputeHashHex(object text)
 		{
 			// A null or empty string yields an empty string, not the hash of zero bytes.
-			if (e == null || ((string)e).Length == 0)
+			if (text == null || ((string)text).Length == 0)
 			{
 				return string.Empty;
 			}
 			// Encoding.Default is the machine's ANSI code page. Non-ASCII text can therefore hash
 			// differently on machines with other code pages.
-			byte[] bytes = Encoding.Default.GetBytes((string)e);
+			byte[] bytes = Encoding.Default.GetBytes((string)text);
 			byte[] array = Environment2.Checks.ComputeHash(bytes);
 			// BitConverter.ToString writes each byte as two upper-case hex digits with hyphens
 			// between them, so two bytes give "0A-FF". The replaced text is removed from that

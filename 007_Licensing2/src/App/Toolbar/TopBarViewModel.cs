@@ -44,9 +44,9 @@ namespace App.Toolbar
         }
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		void SetTopBarEnabled(bool e)
+		void SetTopBarEnabled(bool enabled)
 		{
-			TopBarEnabled = e;
+			TopBarEnabled = enabled;
 		}
 	}
 }

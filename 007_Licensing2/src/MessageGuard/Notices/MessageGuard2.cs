@@ -60,12 +60,12 @@ namespace MessageGuard.Notices {
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public static bool ValidateEntry(object e)
+		public static bool ValidateEntry(object entry)
 		{
 			lock (Licensing2.LicenseKeyProvider.SyncLock)
 			{
 				// A null result means the entry is rejected, and the section steps are skipped.
-				if (new Licensing2.LicenseKeyProvider().ValidateLicense(null, Type.GetTypeFromHandle(HandleResolver.GetTypeHandle(33554490)), null, true, false, false, true, (string)e, "", null, false, false, false) == null)
+				if (new Licensing2.LicenseKeyProvider().ValidateLicense(null, Type.GetTypeFromHandle(HandleResolver.GetTypeHandle(33554490)), null, true, false, false, true, (string)entry, "", null, false, false, false) == null)
 				{
 					return false;
 				}
