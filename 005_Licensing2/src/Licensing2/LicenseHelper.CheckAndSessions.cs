@@ -250,11 +250,10 @@ namespace Licensing2
         }
 
         /// <summary>
-        /// Leading part of the Win32 IP_ADAPTER_INFO record: Attributes is the address length and
-        /// Reserved the adapter address.
+        /// Leading part of the Win32 IP_ADAPTER_INFO record, up to the adapter address.
         /// </summary>
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
-        internal struct FileEntryRecord
+        internal struct IpAdapterInfo
         {
             internal IntPtr Next;
             internal int ComboIndex;
@@ -262,9 +261,9 @@ namespace Licensing2
             internal string AdapterName;
             [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 132)]
             internal string Description;
-            internal uint Attributes;
+            internal uint AddressLength;
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 8)]
-            internal byte[] Reserved;
+            internal byte[] Address;
         }
 
         /// <summary>

@@ -422,7 +422,7 @@ namespace Licensing2
             {
                 // The first call uses a one-record buffer. GetAdaptersInfo updates bufferSize with
                 // the size it actually needs.
-                long bufferSize = Marshal.SizeOf(typeof(FileEntryRecord));
+                long bufferSize = Marshal.SizeOf(typeof(IpAdapterInfo));
                 IntPtr buffer = Marshal.AllocHGlobal(new IntPtr(bufferSize));
                 int result = GetAdaptersInfo(buffer, ref bufferSize);
                 // 111 is the Win32 buffer-overflow code. The buffer is grown to the reported size
@@ -435,9 +435,9 @@ namespace Licensing2
                 if (result == 0)
                 {
                     IntPtr current = buffer;
-                    FileEntryRecord info = (FileEntryRecord)Marshal.PtrToStructure(current, typeof(FileEntryRecord));
-                    // info.Attributes gives how many bytes of Reserved are appended.
-                    for (int i = 0; i < info.Attributes; i++) macAddress += info.Reserved[i].ToString(CryptoHelper.LoadResourceString(48362));
+                    IpAdapterInfo info = (IpAdapterInfo)Marshal.PtrToStructure(current, typeof(IpAdapterInfo));
+                    // info.AddressLength gives how many bytes of Address are appended.
+                    for (int i = 0; i < info.AddressLength; i++) macAddress += info.Address[i].ToString(CryptoHelper.LoadResourceString(48362));
                     // The buffer is freed on both success and failure codes.
                     Marshal.FreeHGlobal(buffer);
                 }
