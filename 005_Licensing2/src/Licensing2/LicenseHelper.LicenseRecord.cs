@@ -255,7 +255,7 @@ namespace Licensing2
             }
             #endregion
 
-            #region GenerateCredentialExtended
+            #region Serialize
             /// <summary>
             /// Writes the fields in a fixed order and then encrypts them with the same algorithm
             /// and mode as LoadFromEncrypted. Key and IV must be the same pair that will later
