@@ -52,7 +52,7 @@ namespace CryptoHelpers {
                 encryptor = alg.CreateEncryptor(((byte[])(Licensing2.LicenseHelper.KeyMaterial)), ((byte[])(Licensing2.LicenseHelper.KeyBlockA)));
                 global::System.IO.MemoryStream ms = default;
                 ms = new global::System.IO.MemoryStream();
-                global::System.Security.Cryptography.CryptoStream cs = new global::System.Security.Cryptography.CryptoStream(((global::System.IO.Stream)(ms)), encryptor, global::System.Security.Cryptography.CryptoStreamMode.Write);
+                global::System.Security.Cryptography.CryptoStream cs = new global::System.Security.Cryptography.CryptoStream(ms, encryptor, global::System.Security.Cryptography.CryptoStreamMode.Write);
                 cs.Write(input, 0, input.Length);
                 // FlushFinalBlock writes the padded last block; without it the output would be
                 // missing its final block.
@@ -60,7 +60,7 @@ namespace CryptoHelpers {
                 // ToArray is taken before Close, since the buffer holds the complete ciphertext
                 // once the final block is flushed.
                 result = ms.ToArray();
-                ((global::System.IO.Stream)(ms)).Close();
+                ms.Close();
                 return result;
             }
         }
@@ -77,14 +77,14 @@ namespace CryptoHelpers {
                     global::System.Security.Cryptography.ICryptoTransform decryptor = default;
                     decryptor = alg.CreateDecryptor(((byte[])(Licensing2.LicenseHelper.KeyMaterial)), ((byte[])(Licensing2.LicenseHelper.KeyBlockA)));
                     global::System.IO.MemoryStream ms = new global::System.IO.MemoryStream();
-                    global::System.Security.Cryptography.CryptoStream cs = new global::System.Security.Cryptography.CryptoStream(((global::System.IO.Stream)(ms)), decryptor, global::System.Security.Cryptography.CryptoStreamMode.Write);
-                    ((global::System.IO.Stream)(cs)).Write(input, 0, input.Length);
+                    global::System.Security.Cryptography.CryptoStream cs = new global::System.Security.Cryptography.CryptoStream(ms, decryptor, global::System.Security.Cryptography.CryptoStreamMode.Write);
+                    cs.Write(input, 0, input.Length);
                     // Padding is checked here, so corrupted or truncated ciphertext fails at this
                     // point and falls through to the catch.
                     cs.FlushFinalBlock();
                     byte[] result = ms.ToArray();
-                    ((global::System.IO.Stream)(ms)).Close();
-                    ((global::System.IO.Stream)(cs)).Close();
+                    ms.Close();
+                    cs.Close();
                     return result;
                 } catch {
                     return null;

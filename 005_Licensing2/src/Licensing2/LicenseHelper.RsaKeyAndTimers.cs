@@ -350,7 +350,7 @@ namespace Licensing2
                 // WordCount is set to size straight after, so the buffer length and the word count
                 // always start equal.
                 WordCount = 1u;
-                Words = new uint[(long)size];
+                Words = new uint[size];
                 WordCount = size;
             }
 
@@ -369,7 +369,7 @@ namespace Licensing2
             public BigNumber(BigNumber other, uint size)
             {
                 WordCount = 1u;
-                Words = new uint[(long)size];
+                Words = new uint[size];
                 for (uint index = 0u; index < other.WordCount; index++)
                 {
                     ((uint[])Words)[index] = ((uint[])other.Words)[index];
