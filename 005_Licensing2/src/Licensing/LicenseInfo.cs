@@ -58,9 +58,9 @@ namespace Licensing
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		public void SetFloatingLicense(bool e)
+		public void SetFloatingLicense(bool value)
 		{
-			FloatingLicense = e;
+			FloatingLicense = value;
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
@@ -73,9 +73,9 @@ namespace Licensing
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		public void SetLicenseKey(string e)
+		public void SetLicenseKey(string value)
 		{
-			licenseKey = e;
+			licenseKey = value;
 		}
 		/// <summary>
 		/// Gives the status the rest of the program should act on. Until isReady is set,
@@ -103,9 +103,9 @@ namespace Licensing
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		public void SetDefaultStatus(LicenseStatus e)
+		public void SetDefaultStatus(LicenseStatus value)
 		{
-			defaultStatus = e;
+			defaultStatus = value;
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
@@ -115,9 +115,9 @@ namespace Licensing
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		public void SetTier(LicenseStatus e)
+		public void SetTier(LicenseStatus value)
 		{
-			tier = e;
+			tier = value;
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
@@ -127,9 +127,9 @@ namespace Licensing
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		public void SetEdition(LicenseStatus e)
+		public void SetEdition(LicenseStatus value)
 		{
-			edition = e;
+			edition = value;
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
@@ -139,9 +139,9 @@ namespace Licensing
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		public void SetFeatures(StorageModels.StorageKind e)
+		public void SetFeatures(StorageModels.StorageKind value)
 		{
-			features = e;
+			features = value;
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
@@ -151,9 +151,9 @@ namespace Licensing
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		public void SetLocked(bool e)
+		public void SetLocked(bool value)
 		{
-			locked = e;
+			locked = value;
 		}
 		public bool FloatingLicense
 		{
@@ -202,9 +202,9 @@ namespace Licensing
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		public void SetActivated(bool e)
+		public void SetActivated(bool value)
 		{
-			activated = e;
+			activated = value;
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
@@ -214,9 +214,9 @@ namespace Licensing
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		public void SetPerpetual(bool e)
+		public void SetPerpetual(bool value)
 		{
-			perpetual = e;
+			perpetual = value;
 		}
 		public int ExpirationDays
 		{
@@ -239,9 +239,9 @@ namespace Licensing
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		public void SetActivationCount(int e)
+		public void SetActivationCount(int value)
 		{
-			activationCount = e;
+			activationCount = value;
 		}
 		public int Executions
 		{
@@ -264,9 +264,9 @@ namespace Licensing
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		public void SetSessionLimit(int e)
+		public void SetSessionLimit(int value)
 		{
-			sessionLimit = e;
+			sessionLimit = value;
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
@@ -276,9 +276,9 @@ namespace Licensing
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		public void SetExpired(bool e)
+		public void SetExpired(bool value)
 		{
-			expired = e;
+			expired = value;
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
@@ -288,9 +288,9 @@ namespace Licensing
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		public void SetVerified(bool e)
+		public void SetVerified(bool value)
 		{
-			verified = e;
+			verified = value;
 		}
 		public int Runtime
 		{
@@ -313,9 +313,9 @@ namespace Licensing
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		public void SetLicensed(bool e)
+		public void SetLicensed(bool value)
 		{
-			licensed = e;
+			licensed = value;
 		}
 		public int GlobalTime
 		{
@@ -338,9 +338,9 @@ namespace Licensing
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		public void SetMaxInstances(int e)
+		public void SetMaxInstances(int value)
 		{
-			maxInstances = e;
+			maxInstances = value;
 		}
 		public int Instances
 		{
@@ -363,9 +363,9 @@ namespace Licensing
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		public void SetShared(bool e)
+		public void SetShared(bool value)
 		{
-			shared = e;
+			shared = value;
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
@@ -375,9 +375,9 @@ namespace Licensing
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		public void SetPersistent(bool e)
+		public void SetPersistent(bool value)
 		{
-			persistent = e;
+			persistent = value;
 		}
 		/// <summary>
 		/// Reads the stored key under the shared lock and maps one resource string to another on
@@ -426,7 +426,7 @@ namespace Licensing
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		public void StoreLicenseKey(string e)
+		public void StoreLicenseKey(string key)
 		{
 			if (CryptoHelper.VerifyIntegrity(84))
 			{
@@ -448,7 +448,7 @@ namespace Licensing
 						}
 						// A null key throws here and is swallowed by the catch, so nothing is
 						// saved and the caller is not told.
-						record.Value = e.Replace(CryptoHelper.LoadResourceString(50848), CryptoHelper.LoadResourceString(55836));
+						record.Value = key.Replace(CryptoHelper.LoadResourceString(50848), CryptoHelper.LoadResourceString(55836));
 						LicenseHelper.PersistCandidate(ref record, GetType(), true, null);
 					}
 				}
@@ -465,9 +465,9 @@ namespace Licensing
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		public void SetOnline(bool e)
+		public void SetOnline(bool value)
 		{
-			online = e;
+			online = value;
 		}
 		public string HardwareID
 		{
@@ -492,9 +492,9 @@ namespace Licensing
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		public void SetMetadata(SortedList e)
+		public void SetMetadata(SortedList value)
 		{
-			metadata = e;
+			metadata = value;
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
@@ -504,9 +504,9 @@ namespace Licensing
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		public void SetSigned(bool e)
+		public void SetSigned(bool value)
 		{
-			signed = e;
+			signed = value;
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
@@ -516,9 +516,9 @@ namespace Licensing
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		public void SetRevoked(bool e)
+		public void SetRevoked(bool value)
 		{
-			revoked = e;
+			revoked = value;
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
@@ -528,9 +528,9 @@ namespace Licensing
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		public void SetTransferable(bool e)
+		public void SetTransferable(bool value)
 		{
-			transferable = e;
+			transferable = value;
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
@@ -540,9 +540,9 @@ namespace Licensing
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		public void SetReserved(bool e)
+		public void SetReserved(bool value)
 		{
-			reserved = e;
+			reserved = value;
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
@@ -552,9 +552,9 @@ namespace Licensing
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		public void SetValidated(bool e)
+		public void SetValidated(bool value)
 		{
-			validated = e;
+			validated = value;
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
@@ -564,9 +564,9 @@ namespace Licensing
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		public void SetDebug(bool e)
+		public void SetDebug(bool value)
 		{
-			debug = e;
+			debug = value;
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
@@ -576,9 +576,9 @@ namespace Licensing
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		public void SetInGracePeriod(bool e)
+		public void SetInGracePeriod(bool value)
 		{
-			inGracePeriod = e;
+			inGracePeriod = value;
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
@@ -588,9 +588,9 @@ namespace Licensing
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		public void SetSeats(int e)
+		public void SetSeats(int value)
 		{
-			seats = e;
+			seats = value;
 		}
 	}
 }
