@@ -459,14 +459,14 @@ namespace Licensing2
                     {
                         try
                         {
-                            string pAddress = text.Trim();
-                            LicenseServiceClient decryptor = new LicenseServiceClient(pAddress);
-                            array4 = decryptor.SendRequest(array3);
+                            string address = text.Trim();
+                            LicenseServiceClient client = new LicenseServiceClient(address);
+                            array4 = client.SendRequest(array3);
                             if (array4 != null && array4.Length > 0)
                             {
                                 // The first server that returns a non-empty reply wins. Its
                                 // trimmed address is kept for the heartbeat session.
-                                serverString = pAddress;
+                                serverString = address;
                                 break;
                             }
                         }
@@ -486,8 +486,8 @@ namespace Licensing2
                 }
                 else
                 {
-                    LicenseServiceClient decryptor2 = new LicenseServiceClient((string)((LicenseState)serverConfig).ServerAddresses);
-                    array4 = decryptor2.SendRequest(array3);
+                    LicenseServiceClient client = new LicenseServiceClient((string)((LicenseState)serverConfig).ServerAddresses);
+                    array4 = client.SendRequest(array3);
                 }
 
                 // A reply whose first byte is 1 is a denial and is checked before the empty test.
