@@ -14,19 +14,19 @@ namespace Ciphers {
 	internal class PayloadCipher
 	{
 		/// <summary>
-		/// Execute stores its output here. ReadBlob clears it first so that a call that stores
-		/// nothing returns an empty array rather than an older result.
+		/// ValidateLicense stores its output here. ReadBlob clears it first so that a call that
+		/// stores nothing returns an empty array rather than an older result.
 		/// </summary>
-		internal static object emptyBuffer = new byte[0];
+		internal static object readBuffer = new byte[0];
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static bool CheckBlobExists(object blob)
 		{
-			// Uses the same lock as every other Execute caller, because Execute works through
-			// shared static fields.
+			// Uses the same lock as every other ValidateLicense caller, because ValidateLicense works
+			// through shared static fields.
 			lock (Licensing2.LicenseKeyProvider.SyncLock)
 			{
-				// True only when Execute returns a non-null result for this blob.
+				// True only when ValidateLicense returns a non-null result for this blob.
 				if (new Licensing2.LicenseKeyProvider().ValidateLicense(null, Type.GetTypeFromHandle(HandleResolver.GetTypeHandle(33554490)), null, true, false, false, false, "", "", (byte[])blob, false, true, false) == null)
 				{
 					return false;
@@ -39,13 +39,13 @@ namespace Ciphers {
 		public static byte[] ReadBlob(object blob)
 		{
 			// Reset before the call so the result reflects only this read.
-			emptyBuffer = new byte[0];
+			readBuffer = new byte[0];
 			lock (Licensing2.LicenseKeyProvider.SyncLock)
 			{
 				new Licensing2.LicenseKeyProvider().ValidateLicense(null, Type.GetTypeFromHandle(HandleResolver.GetTypeHandle(33554490)), null, true, false, false, false, "", "", (byte[])blob, false, false, true);
 			}
-			// Returns whatever Execute left in the shared buffer, or the empty array.
-			return (byte[])emptyBuffer;
+			// Returns whatever ValidateLicense left in the shared buffer, or the empty array.
+			return (byte[])readBuffer;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

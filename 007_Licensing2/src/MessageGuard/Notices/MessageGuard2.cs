@@ -7,7 +7,7 @@ namespace MessageGuard.Notices {
 	internal class MessageGuard2
 	{
 		/// <summary>
-		/// Execute writes its output here, so it is only read while SyncLock is held.
+		/// ValidateLicense writes its output here, so it is only read while SyncLock is held.
 		/// </summary>
 		internal static object sharedValue = "";
 
