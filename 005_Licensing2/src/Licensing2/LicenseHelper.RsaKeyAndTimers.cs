@@ -20,7 +20,7 @@ namespace Licensing2
         {
             private const int PrivateBlockType = 1;
             private const int PublicBlockType = 2;
-            internal static object Sha256DigestInfoPrefix;
+            internal static object Md5DigestInfoPrefix;
 
             internal int KeySizeBytes;
             internal object Modulus;
@@ -36,7 +36,7 @@ namespace Licensing2
             {
                 // Stored prefix that VerifyDigest expects right before the digest. It is 18 bytes
                 // long and is compared byte for byte.
-                Sha256DigestInfoPrefix = new byte[]
+                Md5DigestInfoPrefix = new byte[]
                 {
                     48,
                     32,
@@ -198,7 +198,7 @@ namespace Licensing2
                                 return false;
                             }
                             block[index + 13] = 0;
-                            if (!MatchBytes(block, index, (byte[])Sha256DigestInfoPrefix, 0, 18))
+                            if (!MatchBytes(block, index, (byte[])Md5DigestInfoPrefix, 0, 18))
                             {
                                 return false;
                             }
