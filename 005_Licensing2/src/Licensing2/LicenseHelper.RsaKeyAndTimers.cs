@@ -173,7 +173,7 @@ namespace Licensing2
                     return false;
                 }
                 byte[] block = EncryptBlock(signature);
-                if (block[0] != 0 || block[1] != 1)
+                if (block[0] != 0 || block[1] != PrivateBlockType)
                 {
                     return false;
                 }
