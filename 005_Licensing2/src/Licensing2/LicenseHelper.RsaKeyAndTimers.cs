@@ -173,7 +173,7 @@ namespace Licensing2
                     return false;
                 }
                 byte[] block = EncryptBlock(signature);
-                if (block[0] != 0 || block[1] != PrivateBlockType)
+                if (block[0] != 0 || block[1] != 1)
                 {
                     return false;
                 }
