@@ -244,7 +244,7 @@ namespace Licensing2
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static int GetValidationKey()
 		{
-			return ValidationKey;
+			return 1718264361;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -319,7 +319,7 @@ namespace Licensing2
 			{
 				flag = false;
 			}
-			if (GetValidationKey() != ValidationKey && flag)
+			if (GetValidationKey() != 1718264361 && flag)
 			{
 				BackgroundWorker backgroundWorker = new BackgroundWorker();
 				backgroundWorker.DoWork += OnValidateWork;
